@@ -5,7 +5,7 @@ using Soneta.Business;
 using Soneta.Core;
 using PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane;
 using PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie;
-using SubiektEnumConfig;
+using static PriveTec.ImportSubiekt._config.SubiektEnumConfig;
 
 namespace PriveTec.ImportSubiekt._config.model
 {

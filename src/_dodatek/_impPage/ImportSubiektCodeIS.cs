@@ -5,10 +5,11 @@ using Soneta.Kasa;
 using Soneta.Types;
 using PriveTec.ImportSubiekt._config;
 using PriveTec.ImportSubiekt._config.model;
-using PriveTec.ImportSubiekt._config.SubiektEnumConfig;
+using static PriveTec.ImportSubiekt._config.SubiektEnumConfig;
 using PriveTec.ImportSubiekt._dodatek.model.enova;
 using PriveTec.ImportSubiekt._dodatek.model.subiekt;
 using PriveTec.ImportSubiekt._dodatek.model.Tools;
+using Utils = PriveTec.ImportSubiekt._dodatek.model.Tools.Utils;
 
 using System;
 using System.IO;
@@ -471,7 +472,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             }
             else if (prms.boolDokSubiektSPT)
             {
-                foreach (var dok in lista.Where(d => d.KatDokumentu == KategoriaDokumentuVsl.FakturaSprzedazy))
+                foreach (var dok in lista.Where(d => d.KatDokumentu == TypDokumentu.SprzedażEwidencja))
                 {
                     if (typ == dok.TypDokumentu)
                     {
@@ -482,7 +483,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             }
             else if (prms.boolDokSubiektZR)
             {
-                foreach (var dok in lista.Where(d => d.KatDokumentu == KategoriaDokumentuVsl.FakturaZakupu))
+                foreach (var dok in lista.Where(d => d.KatDokumentu == TypDokumentu.ZakupEwidencja))
                 {
                     if (typ == dok.TypDokumentu)
                     {

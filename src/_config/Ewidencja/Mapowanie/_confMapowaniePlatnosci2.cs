@@ -9,7 +9,6 @@ using Soneta.Kasa;
 using Soneta.Business;
 using Soneta.Tools;
 
-using PriveTec.ImportSubiekt.Ewidencja;
 
 namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
 {

@@ -16,8 +16,6 @@ using Soneta.Core;
 using Soneta.CRM;
 using Soneta.Handel;
 using Soneta.Kasa;
-using Soneta.KadryPlace;
-using Soneta.Ksiega;
 
 using PriveTec.ImportSubiekt._licence;
 using PriveTec.ImportSubiekt._config.model;

@@ -2,7 +2,6 @@ using PriveTec.ImportSubiekt._dodatek.model.subiekt;
 using Soneta.Business;
 using Soneta.Business.App;
 using Soneta.CRM;
-using Soneta.Ksiega;
 using Soneta.Types;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using PriveTec.ImportSubiekt._config;
 using PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie;
 using PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane;
 using PriveTec.ImportSubiekt._config.model;
-using PriveTec.ImportSubiekt._config.SubiektEnumConfig;
+using static PriveTec.ImportSubiekt._config.SubiektEnumConfig;
 using PriveTec.ImportSubiekt._dodatek._impPage;
 using PriveTec.ImportSubiekt._dodatek.model.subiekt;
 using Soneta.Business;
@@ -572,7 +572,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         // line is still booked under the normal status at 0%.
                         try
                         {
-                            vatProc = vatRate == Soneta.Core.StatusStawkiVat.Normalna ? Tools.ParseToDecimal(dhp.StawkaVatProcent) : 0.0M;
+                            vatProc = vatRate == Soneta.Core.StatusStawkiVat.Normalna ? ImportSubiekt.Tools.ParseToDecimal(dhp.StawkaVatProcent) : 0.0M;
                         }
                         catch (Exception)
                         {
@@ -851,10 +851,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                 DokumentHandlowy doc = null;
 
                 // Duplicates for trade documents are found by the foreign number for the
-                // counterparty, compared with dok.NumerDokumentu. The number saved below is
-                // PelnyNumerDokumentu.
+                // counterparty, which holds the PelnyNumerDokumentu saved below.
                 View costam = hm.DokHandlowe.WgKontrahent[kontrahent].CreateView();
-                costam.Condition = new FieldCondition.Equal("Obcy.Numer", dok.NumerDokumentu);
+                costam.Condition = new FieldCondition.Equal("Obcy.Numer", dok.PelnyNumerDokumentu);
 
                 if (!costam.IsEmpty)
                 {

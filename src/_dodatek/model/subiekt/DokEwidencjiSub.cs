@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 
 using PriveTec.ImportSubiekt._dodatek.model.Tools;
+using Utils = PriveTec.ImportSubiekt._dodatek.model.Tools.Utils;
 using Soneta.Business;
 using Soneta.Business.App;
 
