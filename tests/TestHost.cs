@@ -93,6 +93,13 @@ namespace PriveTec.ImportSubiekt.Tests
             return Epp(linie);
         }
 
+        /// <summary>A line of a document's VAT table.</summary>
+        public static string Vat(string symbol, string netto, string vat, string brutto) => $"\"{symbol}\",0.0000,{netto},{vat},{brutto}";
+
+        /// <summary>An item line of a document: type "2" is a service.</summary>
+        public static string Pozycja(int lp, string typ, string kod, string ilosc, string cena, string stawka, string netto, string vat, string brutto) =>
+            $"{lp},{typ},\"{kod}\",0,0,0,0.0000,\"szt.\",{ilosc},{ilosc},0.0000,{cena},{cena},{stawka},{netto},{vat},{brutto},0.0000,\"\",\"\"";
+
         public static string Kasowy(string typ, int numer, string kod, string data, string kwota, string opis, string bankKasa, string rachunekNazwa) =>
             $"\"{typ}\",{numer},\"\",\"{typ} {numer}/2025\",\"{kod}\",\"\",{data},{kwota},\"{opis}\",\"{bankKasa}\",\"{rachunekNazwa}\",\"PLN\"";
 
