@@ -211,8 +211,8 @@ namespace Soneta.Business
                 return Equals(current, value);
             }
 
-            static string Caption(Enum e) =>
-                ((CaptionAttribute)Attribute.GetCustomAttribute(e.GetType().GetField(e.ToString()), typeof(CaptionAttribute)))?.Text;
+            static string Caption(Enum e) => e.GetType().GetField(e.ToString()) is System.Reflection.FieldInfo pole
+                ? ((CaptionAttribute)Attribute.GetCustomAttribute(pole, typeof(CaptionAttribute)))?.Text : null;
         }
     }
 

@@ -5,7 +5,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
 {
     /// <summary>
     /// The [INFO] record: field 1 is the format version, field 2 the purpose, field 3 the code page
-    /// of the file (1250, 852, 850). The "[INFO]" line may stand in front of the record.
+    /// of the file (1250, 852, 850). An "[INFO]" line glued in front only joins the first field.
     /// </summary>
     public class Info
     {
@@ -13,8 +13,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
 
         public Info(String row)
         {
-            if (row.StartsWith("[INFO]"))
-                row = row.Substring("[INFO]".Length);
             string[] csvRow = Utils.Split(row, new char[] { ',' });
             if (csvRow.Length > 2)
                 StronaKodowaZapisu = Utils.UsunCudzyslowy(csvRow[2]);
