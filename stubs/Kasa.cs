@@ -128,7 +128,7 @@ namespace Soneta.Kasa
         }
 
         public EwidencjaSP this[int id] => this.FirstOrDefault(e => e.ID == id);
-        public IndexWg<RowCondition, SubTable> WgSymbolu => new(condition => new SubTable(() => this.Where(e => condition.Match(e)).OrderBy(e => e.Symbol)));
+        public IndexWg<RowCondition, SubTable> WgSymbolu => new(condition => new SubTable(() => this.Where(e => condition.Match(e))));
         public ICollection<string> FeatureDefinitions => Session.Login.Database.Features(typeof(EwidencjaSP));
     }
 

@@ -3,7 +3,7 @@ using System;
 
 namespace Soneta.Types
 {
-    public readonly struct Date : IEquatable<Date>, IComparable<Date>
+    public readonly struct Date : IEquatable<Date>
     {
         internal readonly DateTime Value;
 
@@ -20,7 +20,6 @@ namespace Soneta.Types
         public bool Equals(Date other) => Value == other.Value;
         public override bool Equals(object obj) => obj is Date d && Equals(d);
         public override int GetHashCode() => Value.GetHashCode();
-        public int CompareTo(Date other) => Value.CompareTo(other.Value);
         public static bool operator ==(Date a, Date b) => a.Equals(b);
         public static bool operator !=(Date a, Date b) => !a.Equals(b);
         public static bool operator <=(Date a, Date b) => a.Value <= b.Value;
@@ -124,7 +123,6 @@ namespace Soneta.Types
 
         public double Value { get; }
         public string Symbol { get; }
-        public override string ToString() => $"{Value} {Symbol}";
     }
 
     [AttributeUsage(AttributeTargets.All)]
