@@ -1,11 +1,9 @@
 using System.Linq;
-using PriveTec.ImportSubiekt._config;
 using PriveTec.ImportSubiekt._config.model;
 using PriveTec.ImportSubiekt._dodatek.model.enova;
 using PriveTec.ImportSubiekt._dodatek.model.subiekt;
 using Soneta.Business;
 using Soneta.Business.App;
-using Soneta.Config;
 using Soneta.CRM;
 using Xunit;
 using static PriveTec.ImportSubiekt.Tests.TestHost;
@@ -20,12 +18,6 @@ namespace PriveTec.ImportSubiekt.Tests
             using var s = login.CreateSession(false, false);
             int licznik = 0;
             return new FactoryKontrahent().Create(s, k, new UstawieniaConfigEnova(s), ref licznik, log ?? new Log("t"));
-        }
-
-        static void Ustaw(Login login, string nazwa, object wartosc)
-        {
-            using var s = login.CreateSession(false, false);
-            _confRALDALIA.SetValue(s, nazwa, wartosc, wartosc is bool ? AttributeType.Boolean : AttributeType.String);
         }
 
         [Fact]

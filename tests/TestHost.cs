@@ -30,16 +30,22 @@ namespace PriveTec.ImportSubiekt.Tests
         public static Login Baza(params (string nazwa, object wartosc)[] ustawienia)
         {
             var login = new Login();
-            using (var s = login.CreateSession(false, false))
-                foreach (var (nazwa, wartosc) in ustawienia)
-                    _confRALDALIA.SetValue(s, nazwa, wartosc, wartosc switch
-                    {
-                        bool => AttributeType.Boolean,
-                        int => AttributeType.Integer,
-                        Guid => AttributeType._guid,
-                        _ => AttributeType.String
-                    });
+            foreach (var (nazwa, wartosc) in ustawienia)
+                Ustaw(login, nazwa, wartosc);
             return login;
+        }
+
+        /// <summary>Saves one setting with the attribute type of its value.</summary>
+        public static void Ustaw(Login login, string nazwa, object wartosc)
+        {
+            using var s = login.CreateSession(false, false);
+            _confRALDALIA.SetValue(s, nazwa, wartosc, wartosc switch
+            {
+                bool => AttributeType.Boolean,
+                int => AttributeType.Integer,
+                Guid => AttributeType._guid,
+                _ => AttributeType.String
+            });
         }
 
         public static SubiektImportParams Parametry(Session s, bool spt = false, bool zr = false, bool kas = false, MetodaImportuEwidencji metoda = MetodaImportuEwidencji.Domyslna) =>
