@@ -151,7 +151,7 @@ namespace Soneta.EwidencjaVat
     {
     }
 
-    /// <summary>A VAT-register entry: when it is added the host dates it today and gives it one payment.</summary>
+    /// <summary>A VAT-register entry: when it is added the host dates it today and gives it one payment of its gross.</summary>
     public abstract class HandlowyEwidencja : DokEwidencji
     {
         readonly System.Collections.Generic.List<Platnosc> platnosci = new System.Collections.Generic.List<Platnosc>();
@@ -168,8 +168,10 @@ namespace Soneta.EwidencjaVat
         internal override void OnAdded()
         {
             DataEwidencji = Date.Today;
-            platnosci.Add(new Platnosc());
+            platnosci.Add(new Platnosc { Ewidencja = this });
         }
+
+        internal Currency Brutto => EwidencjaVatModule.GetInstance(Session).EleEwidencjiVATT.Where(e => e.Dokument == this).Aggregate(Currency.Zero, (s, e) => s + e.Netto + e.VAT);
     }
 
     public class ZakupEwidencja : HandlowyEwidencja

@@ -47,12 +47,17 @@ namespace Soneta.Kasa
         public SposobZaplaty Przelew => this[SposobZaplaty.Przelew];
     }
 
+    /// <summary>A payment. An entry's payment reads, until they are set, the entry's gross as its amount and its document date as its due date.</summary>
     public class Platnosc : Row
     {
-        public Currency Kwota { get; set; }
+        Currency? kwota;
+        Date? termin;
+
+        internal Soneta.EwidencjaVat.HandlowyEwidencja Ewidencja { get; set; }
+        public Currency Kwota { get => kwota ?? Ewidencja?.Brutto ?? default; set => kwota = value; }
         public double Kurs { get; set; }
         public SposobZaplaty SposobZaplaty { get; set; }
-        public Date Termin { get; set; }
+        public Date Termin { get => termin ?? Ewidencja?.DataDokumentu ?? default; set => termin = value; }
     }
 
     public enum TypEwidencjiSP

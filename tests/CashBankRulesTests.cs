@@ -17,9 +17,10 @@ namespace PriveTec.ImportSubiekt.Tests
         [Fact]
         public void ManualAssignmentTakesTheChosenSourceRegister()
         {
-            var login = Baza(("optPrzypisanieKas", 1));
+            // The cash assignment is left as the settings page shows it, Ręcznie; the bank one is saved as Brak.
+            var login = Baza(("optPrzypisanieBank", 0));
             var kasa = Rejestr<Kasa>(login, "KASA", TypDanychESP.Dokumenty, OkresRaportuESP.WgDnia);
-            var plik = Kasowe(Kasowy("KP", 1, "A", "20250115000000", "100.00", "Wpłata", "KASA", "Kasa główna"),
+            var plik = Kasowe(Kasowy("KP", 1, "A", "20250115143000", "100.00", "Wpłata", "KASA", "Kasa główna"),
                 Kasowy("KP", 2, "A", "20250115000000", "50.00", "Inna kasa", "INNA", "Inna kasa"),
                 Kasowy("KW", 3, "B", "20250115000000", "20.00", "", "KASA", "Kasa główna"));
 
@@ -35,13 +36,31 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Contains("Błędne kasy w parametrach importu.", bezRejestru.Lines);
         }
 
+        [Fact]
+        public void AFailedCashStepIsRolledBackAndFailsTheRun()
+        {
+            var login = Baza();
+            var kasa = Rejestr<Kasa>(login, "KASA", TypDanychESP.Dokumenty, OkresRaportuESP.WgDnia);
+            var plik = Kasowe(Kasowy("KP", 1, "A", "20250115000000", "100.00", "Wpłata", "KASA", "Kasa"), Kasowy("KP", 2, "A", "20251315000000", "50.00", "Zła data", "KASA", "Kasa"));
+
+            var log = Importuj(login, plik, out bool wynik, kas: true, ustaw: p => { p.KasaSubiekt = "KASA"; p.KasaEnovaSource = kasa; });
+
+            Assert.False(wynik);
+            Assert.Contains(" ==> Dokumenty Kasowo Bankowe: 0", log.Lines);
+            using var s = login.CreateSession(false, false);
+            Assert.Empty(KasaModule.GetInstance(s).DokumentyKasowe);
+        }
+
         [Theory]
-        [InlineData(1)]
+        [InlineData(null)]
         [InlineData(2)]
         [InlineData(3)]
-        public void AutomaticCashAssignmentFindsTheRegister(int dopasowanie)
+        public void AutomaticCashAssignmentFindsTheRegister(int? dopasowanie)
         {
-            var login = Baza(("optPrzypisanieKas", 2), ("optDopasowanieKas", dopasowanie), ("optDopasowanieKasCecha", "KOD"));
+            // Not saved, the matching is WgSymbolu as the settings page shows it.
+            var login = Baza(("optPrzypisanieKas", 2), ("optDopasowanieKasCecha", "KOD"));
+            if (dopasowanie != null)
+                Ustaw(login, "optDopasowanieKas", dopasowanie.Value);
             Rejestr<Kasa>(login, "INNA", TypDanychESP.Dokumenty, OkresRaportuESP.WgDnia, k => { k.Nazwa = "Inna kasa"; k.Features["KOD"] = "INNA"; });
             var kasa = Rejestr<Kasa>(login, "KASA", TypDanychESP.Dokumenty, OkresRaportuESP.WgDnia, k => { k.Nazwa = "Kasa główna"; k.Features["KOD"] = "KASA"; });
             using (var s = login.CreateSession(false, false))
@@ -86,14 +105,18 @@ namespace PriveTec.ImportSubiekt.Tests
         public void ReportsFollowTheRegisterPeriodAndDataType()
         {
             var plik = Kasowe(Kasowy("KP", 1, "A", "20250115000000", "100.00", "Pierwsza", "KASA", "Kasa"),
-                Kasowy("KP", 2, "A", "20250117000000", "50.00", "Druga", "KASA", "Kasa"));
+                Kasowy("KP", 2, "A", "20250117153000", "50.00", "", "KASA", "Kasa"));
             var tygodniowa = Baza(("optPrzypisanieKas", 1));
             var ewidencje = Rejestr<Kasa>(tygodniowa, "KASA", TypDanychESP.Ewidencje, OkresRaportuESP.WgTygodnia);
             var dzienna = Baza(("optPrzypisanieKas", 1));
             var raporty = Rejestr<Kasa>(dzienna, "KASA", TypDanychESP.Raporty, OkresRaportuESP.WgDnia);
 
-            Importuj(tygodniowa, plik, out _, kas: true, ustaw: p => { p.KasaSubiekt = "KASA"; p.KasaEnovaSource = ewidencje; });
-            Importuj(dzienna, plik, out _, kas: true, ustaw: p => { p.KasaSubiekt = "KASA"; p.KasaEnovaSource = raporty; });
+            // Imported twice: a payment with an empty description is found again under "Brak opisu".
+            for (int i = 0; i < 2; i++)
+            {
+                Importuj(tygodniowa, plik, out _, kas: true, ustaw: p => { p.KasaSubiekt = "KASA"; p.KasaEnovaSource = ewidencje; });
+                Importuj(dzienna, plik, out _, kas: true, ustaw: p => { p.KasaSubiekt = "KASA"; p.KasaEnovaSource = raporty; });
+            }
 
             using (var s = tygodniowa.CreateSession(false, false))
             {

@@ -25,17 +25,20 @@ namespace PriveTec.ImportSubiekt.Tests
         {
             var login = Baza(("opcjaTworzeniaKoduKontrahenta", "PlikSubiektCiete"));
             Assert.Equal("ABCDEFGHIJKLMNOPQRST", Utworz(login, new KontrahentSub { Kod = "ABCDEFGHIJKLMNOPQRSTUVWX", NazwaPelna = "Długa", NIPKontrahenta = "" }).Kod);
+            Assert.Equal("1", Utworz(login, new KontrahentSub { Kod = "ABCDEFGHIJKLMNOPQRSTYZ", NazwaPelna = "Druga długa", NIPKontrahenta = "" }).Kod);
 
             Ustaw(login, "opcjaTworzeniaKoduKontrahenta", "PlikSubiektSuffix");
             Ustaw(login, "opcjaSufixKodKontrahenta_conf", "SUB");
-            Assert.Equal("SUB1", Utworz(login, new KontrahentSub { Kod = "A", NazwaPelna = "Alfa", NIPKontrahenta = "" }).Kod);
-            Assert.Equal("SUB2", Utworz(login, new KontrahentSub { Kod = "B", NazwaPelna = "Beta", NIPKontrahenta = "" }).Kod);
+            var alfa = Utworz(login, new KontrahentSub { Kod = "A", NazwaPelna = "Alfa", NIPKontrahenta = "" });
+            Assert.Equal("ASUB", alfa.Kod);
+            Ustaw(login, "opcjaIdentyfikacjaKontrahenta", "Kod");
+            Assert.Same(alfa, Utworz(login, new KontrahentSub { Kod = "A", NazwaPelna = "Alfa", NIPKontrahenta = "" }));
 
             Ustaw(login, "opcjaTworzeniaKoduKontrahenta", "PlikNIP");
             Assert.Equal("1234563218", Utworz(login, new KontrahentSub { Kod = "C", NazwaPelna = "Gamma", NIPKontrahenta = "123-456-32-18", PrefiksPanstwaUEKontrahenta = "PL" }).Kod);
 
             Ustaw(login, "opcjaTworzeniaKoduKontrahenta", "DomyslnyEnova");
-            Assert.Equal("1", Utworz(login, new KontrahentSub { Kod = "D", NazwaPelna = "Delta", NIPKontrahenta = "" }).Kod);
+            Assert.Equal("2", Utworz(login, new KontrahentSub { Kod = "D", NazwaPelna = "Delta", NIPKontrahenta = "" }).Kod);
         }
 
         [Fact]
@@ -95,7 +98,7 @@ namespace PriveTec.ImportSubiekt.Tests
         {
             string rekord = Kontrahent("KOWAL", "Jan Kowalski", "123-456-32-18");
             int podzial = rekord.IndexOf("\"Kraków\"");
-            var linie = new[] { "[NAGLOWEK]", "\"KONTRAHENCI\"", "", "[ZAWARTOSC]", rekord.Substring(0, podzial), rekord.Substring(podzial), Kontrahent("HURT", "Hurt GmbH", "DE123456789", "DE", "Niemcy") };
+            var linie = new[] { "[NAGLOWEK]", "\"KONTRAHENCI\"", "", "[ZAWARTOSC]", rekord.Substring(0, podzial), rekord.Substring(podzial), Kontrahent("HURT", "Hurt GmbH", "DE123456789", "DE", "Niemcy"), "" };
 
             var kontrahenci = _dodatek._impPage.ImportSubiektCodeIS.WczytajKontrahentow(linie.ToList(), new Log("t"));
 

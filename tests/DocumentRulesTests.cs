@@ -122,7 +122,8 @@ namespace PriveTec.ImportSubiekt.Tests
         [Fact]
         public void EntryDatesFollowTheSettings()
         {
-            var plik = Plik(new[] { (Naglowek("FS", "FS 1", "A", (23, "")), vat23) }, Kontrahent("A", "Firma A"));
+            // Times after noon: EPP dates use a 24-hour clock.
+            var plik = Plik(new[] { (Naglowek("FS", "FS 1", "A", (21, "20250115153000"), (22, "20250114230000"), (23, "")), vat23) }, Kontrahent("A", "Firma A"));
             var ustawione = Baza(("cbDokFS", true), ("DataEwidencjiSubiekt", "DataDokumentu"), ("DataOperacjiSubiekt", 0), ("DataWplywuSubiekt", 1));
             var domyslne = Baza(("cbDokFS", true));
 
@@ -133,6 +134,12 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Equal((new Date(2025, 1, 15), new Date(2025, 1, 15), new Date(2025, 1, 14)), (e.DataEwidencji, e.DataOperacji, e.DataWplywu));
             var d = Ewidencja(domyslne).Single();
             Assert.Equal((Date.Today, new Date(2025, 1, 14), new Date(2025, 1, 15)), (d.DataEwidencji, d.DataOperacji, d.DataWplywu));
+
+            var wystawienia = Baza(("cbDokFS", true), ("DataEwidencjiSubiekt", "DataWystawienia"));
+            var operacji = Baza(("cbDokFS", true), ("DataEwidencjiSubiekt", "DataOperacji"));
+            Importuj(wystawienia, plik, out _, spt: true);
+            Importuj(operacji, plik, out _, spt: true);
+            Assert.Equal((new Date(2025, 1, 15), new Date(2025, 1, 14)), (Ewidencja(wystawienia).Single().DataEwidencji, Ewidencja(operacji).Single().DataEwidencji));
         }
 
         [Fact]
@@ -143,7 +150,10 @@ namespace PriveTec.ImportSubiekt.Tests
                 new SprzedazEwidencja.SprzedazEwidencjaDefDok { Symbol = "SU", Nazwa = "Sprzedaż", RozszerzenieAktywne = true, DomyslnyRodzajVAT = RodzajZakupuVAT.Uslugi });
             var zakup = new[] { Vat("npo", "10.0000", "0.0000", "10.0000"), Vat("zw", "20.0000", "0.0000", "20.0000"), Vat("8", "30.0000", "2.4000", "32.4000"), Vat("23", "0.0000", "0.0000", "0.0000") };
 
-            Importuj(login, Plik(new[] { (Naglowek("FZ", "FZ 1", "A"), zakup), (Naglowek("FS", "FS 1", "A"), vat23) }, Kontrahent("A", "Firma A")), out _, spt: true, zr: true);
+            var log = Importuj(login, Plik(new[] { (Naglowek("FZ", "FZ 1", "A"), zakup), (Naglowek("FS", "FS 1", "A"), vat23) }, Kontrahent("A", "Firma A")), out _, spt: true, zr: true);
+
+            // The header gross of FZ 1 is 123.00, while its lines sum to 62.40; FS 1 agrees with its line.
+            Assert.Equal(new[] { "Dokument FZ 1: wartość brutto 123,00 PLN różni się od sumy pozycji 62,40 PLN." }, log.Lines.Where(l => l.StartsWith("Dokument ")));
 
             var fz = Elementy(login, Ewidencja(login).Single(e => e.NumerDokumentu == "FZ 1"));
             Assert.Equal(new[] { (StatusStawkiVat.Unit, 0m), (StatusStawkiVat.NieOpodatkowany, 0m), (StatusStawkiVat.Normalna, 0.08m) },
@@ -180,7 +190,7 @@ namespace PriveTec.ImportSubiekt.Tests
             {
                 (Naglowek("FS", "FS 1", "A", (55, "\"Karta\"")), vat23),
                 (Naglowek("FS", "FS 2", "A", (34, "20250115000000")), vat23),
-                (Naglowek("FS", "FS 3", "A", (34, "20250130000000")), vat23),
+                (Naglowek("FS", "FS 3", "A", (34, "20250130150000")), vat23),
                 (Naglowek("FS", "FS 4", "A", (29, "-30.0000"), (46, "\"EUR\""), (47, "4.0000")), new[] { Vat("23", "10.0000", "2.3000", "12.3000") })
             }, Kontrahent("A", "Firma A"));
 

@@ -26,7 +26,8 @@ namespace PriveTec.ImportSubiekt.Tests
         [Fact]
         public void ImportsContractorsRegisterAndCashDocumentsOnce()
         {
-            var login = Baza(("cbDokFS", true), ("cbDokFZ", true), ("optPrzypisanieKas", 1), ("optPrzypisanieBank", 2), ("optDopasowanieBank", 1));
+            // The cash assignment and the bank matching are left as the settings page shows them: Ręcznie and WgNumeru.
+            var login = Baza(("cbDokFS", true), ("cbDokFZ", true), ("optPrzypisanieBank", 2));
             var kasa = Rejestr<Kasa>(login, "KASA", TypDanychESP.Dokumenty, OkresRaportuESP.WgDnia);
             Rejestr<RachunekBankowyFirmy>(login, "BANK", TypDanychESP.Raporty, OkresRaportuESP.WgMiesiaca, b =>
             {

@@ -36,7 +36,7 @@ namespace PriveTec.ImportSubiekt.Tests
             TowaryModule.GetInstance(s).Towary.AddRow(towar);
             var kowal = new Kontrahent { Kod = "KOWAL", Nazwa = "Jan Kowalski" };
             CRMModule.GetInstance(s).Kontrahenci.AddRow(kowal);
-            var dok = new DokEwidencjiSub(Naglowek("FS", "FS 1/2025", "KOWAL", (48, "\"Uwagi\"")), new List<string>
+            var dok = new DokEwidencjiSub(Naglowek("FS", "FS 1/2025", "KOWAL", (21, "20250115153000"), (48, "\"Uwagi\"")), new List<string>
             {
                 Pozycja(1, "1", "T1", "2.0000", "10.0000", "23.0000", "20.0000", "4.6000", "24.6000"),
                 Pozycja(2, "1", "NIEZNANY", "1.0000", "5.0000", "23.0000", "5.0000", "1.1500", "6.1500")
@@ -100,10 +100,13 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Equal("KOWALSb", FactoryKontrahent.CreateOne(s, Naglowek("KOWAL", "Piotr Kowalski"), ref log).Kod);
             var dlugi = FactoryKontrahent.CreateOne(s, Naglowek("ABCDEFGHIJKLMNOPQRSTUV", "Długi", "DE 123.456.789", "DE"), ref log);
             Assert.Equal(("ABCDEFGHIJKLMNOS", "DE123456789"), (dlugi.Kod, dlugi.EuVAT));
+            Assert.Equal("ABCDEFGHIJKLMNOPQRSS", FactoryKontrahent.CreateOne(s, Naglowek("ABCDEFGHIJKLMNOPQRS", "Dziewiętnaście"), ref log).Kod);
             Assert.Null(FactoryKontrahent.CreateOne(s, Naglowek("BEZNAZWY", ""), ref log));
 
             _confRALDALIA.SetValue(s, "opcjaboolSufixKodKontrahenta_conf", false, AttributeType.Boolean);
             Assert.Equal("NOWAK", FactoryKontrahent.CreateOne(s, Naglowek("NOWAK", "Jan Nowak"), ref log).Kod);
+            // The host numbers the new row 1 before its code is checked, so code 1 is held by the row itself.
+            Assert.Equal("1", FactoryKontrahent.CreateOne(s, Naglowek("1", "Jeden"), ref log).Kod);
         }
 
         [Fact]

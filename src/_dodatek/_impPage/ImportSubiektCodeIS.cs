@@ -217,7 +217,11 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             if (Params.boolDokKasSubiekt && listaDokumentow.Count > 0)
             {
                 Trace.Write("Zapis Dokumentów Kasowych i Bankowych do Enova...", "Progress");
-                DodajEnovaDokumentyKasBank(Params, listaDokumentow, KontrahenciSubL, session, log, ref licznikDodanychKasBank);
+                if (!DodajEnovaDokumentyKasBank(Params, listaDokumentow, KontrahenciSubL, session, log, ref licznikDodanychKasBank))
+                {
+                    licznikDodanychKasBank = 0;
+                    poprawnieZakonczono = false;
+                }
             }
 
             return poprawnieZakonczono;
@@ -648,9 +652,9 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                         if (znalezionoZawartosc)
                         {
                             linia = _rows[i];
-                            // An empty line directly before the next [NAGLOWEK] ends the
-                            // contractor content.
-                            if (linia == "" && _rows[i + 1] == "[NAGLOWEK]")
+                            // An empty line directly before the next [NAGLOWEK] or the end of
+                            // the file ends the contractor content.
+                            if (linia == "" && (i + 1 == _rows.Count || _rows[i + 1] == "[NAGLOWEK]"))
                                 break;
 
                             // A contractor record is complete when it splits into at least 29
@@ -865,7 +869,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 konfPrzypisanie = "optPrzypisanieBank";
             }
 
-            var metodaPrzypisaniaEwidencji = _confRALDALIA.GetValue<PrzypisaniaEwidencji>(session, konfPrzypisanie, PrzypisaniaEwidencji.Brak);
+            var metodaPrzypisaniaEwidencji = _confRALDALIA.GetValue<PrzypisaniaEwidencji>(session, konfPrzypisanie, PrzypisaniaEwidencji.Recznie);
             if (metodaPrzypisaniaEwidencji == PrzypisaniaEwidencji.Recznie)
             {
                 importujRecznie(session, KontrahenciSubL, typ, ref licznikDodanychDokKas, ref licznik);
@@ -967,7 +971,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
         private static void importujKasoweAutomatycznie(Session session, List<KontrahentSub> KontrahenciSubL, ref int licznikDodanychDokKas, ref int licznik)
         {
             //Dopasowanie ewidencji kas wg
-            DopasowaniaEwidencjiKas dopasowanie = _confRALDALIA.GetValue<DopasowaniaEwidencjiKas>(session, "optDopasowanieKas", DopasowaniaEwidencjiKas.Brak);
+            DopasowaniaEwidencjiKas dopasowanie = _confRALDALIA.GetValue<DopasowaniaEwidencjiKas>(session, "optDopasowanieKas", DopasowaniaEwidencjiKas.WgSymbolu);
 
             // Nazwa cechy dla kas
             string nazwaCechy = _confRALDALIA.GetValue<string>(session, "optDopasowanieKasCecha", "");
@@ -1059,7 +1063,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
         private static void importujBankoweAutomatycznie(Session session, List<KontrahentSub> KontrahenciSubL, ref int licznikDodanychDokKas, ref int licznik)
         {
             //Dopasowanie ewidencji banków wg
-            DopasowaniaEwidencjiBank dopasowanie = _confRALDALIA.GetValue<DopasowaniaEwidencjiBank>(session, "optDopasowanieBank", DopasowaniaEwidencjiBank.Brak);
+            DopasowaniaEwidencjiBank dopasowanie = _confRALDALIA.GetValue<DopasowaniaEwidencjiBank>(session, "optDopasowanieBank", DopasowaniaEwidencjiBank.WgNumeru);
 
             // Nazwa cechy dla banków
             string nazwaCechy = _confRALDALIA.GetValue<string>(session, "optDopasowanieBankCecha", "");
@@ -1183,7 +1187,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             var definicjaDokumentu = defs.DefDokumentow.WgSymbolu[dokInfo.TypDokumentu];
             if (definicjaDokumentu != null)
             {
-                var dataDokumentu = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                var dataDokumentu = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 RaportESP raport = kasa.RaportWgDaty(session, dataDokumentu);
 
                 FromTo fromTo = getFromToDlaEwidencji(kasa, dataDokumentu);
@@ -1271,7 +1275,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             var ewidencja = km.EwidencjeSP[ewidencjaEnova.ID];
 
             RaportESP raport;
-            Date dataZaplaty = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+            Date dataZaplaty = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             raport = ewidencja.RaportWgDaty(session, dataZaplaty);
 
             FromTo fromTo = getFromToDlaEwidencji(ewidencja, dataZaplaty);
@@ -1292,7 +1296,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 condition &= new FieldCondition.Equal("DataDokumentu", dataZaplaty);
                 condition &= new FieldCondition.Equal("Kwota", new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ","))));
                 condition &= new FieldCondition.Equal("Podmiot", podmiot);
-                condition &= new FieldCondition.Equal("Opis", dokInfo.Opis);
+                condition &= new FieldCondition.Equal("Opis", dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis);
                 if (ewidencja is Soneta.Kasa.Kasa)
                 {
                     condition &= new FieldCondition.Equal("NumerDokumentu", dokInfo.NumerDokumentu);
@@ -1353,7 +1357,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             View view = defs.DokEwidencja.CreateView();
             RaportESPEwidencja raportEwidencji = null;
 
-            Date dataZaplaty = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+            Date dataZaplaty = (Date)DateTime.ParseExact(dokInfo.DataWystawieniaDokumentu, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             FromTo fromTo = getFromToDlaEwidencji(ewidencja, dataZaplaty);
             RowCondition condition = new FieldCondition.Equal("EwidencjaSP", ewidencja) & new FieldCondition.Equal("DataEwidencji", fromTo.From);
             view.Condition = condition;
@@ -1399,7 +1403,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 condition1 &= new FieldCondition.Equal("DataDokumentu", dataZaplaty);
                 condition1 &= new FieldCondition.Equal("Kwota", new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ","))));
                 condition1 &= new FieldCondition.Equal("Podmiot", podmiot);
-                condition1 &= new FieldCondition.Equal("Opis", dokInfo.Opis);
+                condition1 &= new FieldCondition.Equal("Opis", dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis);
                 if (ewidencja is Soneta.Kasa.Kasa)
                 {
                     condition1 &= new FieldCondition.Equal("NumerDokumentu", dokInfo.NumerDokumentu);

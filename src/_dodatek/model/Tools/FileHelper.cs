@@ -218,9 +218,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                         if (add)
                         {
                             lineTemp = _rows[i];
-                            // A blank line before "[NAGLOWEK]" ends the section; a blank line
+                            // A blank line before "[NAGLOWEK]" or the end ends the section; a blank line
                             // anywhere else is kept as an empty record.
-                            if (lineTemp == "" && _rows[i + 1] == "[NAGLOWEK]")
+                            if (lineTemp == "" && (i + 1 == _rows.Count || _rows[i + 1] == "[NAGLOWEK]"))
                             {
                                 break;
                             }

@@ -254,40 +254,39 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                 ewi.NumerDokumentu = dok.NumerDokumentuDostawcy != "" ? dok.NumerDokumentuDostawcy : dok.PelnyNumerDokumentu;
                 ewi.Features["SubiektNumerDokumentu"] = dok.NaglowekTXT;
 
-                // The "hh" pattern is a 12-hour field, so an hour of 13 to 23 fails to parse, and
-                // the catch below logs the message and skips the document. Date keeps only the
-                // day, so the time part is read and then dropped.
-                ewi.DataDokumentu = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                // Date keeps only the day, so the time part is read and then dropped.
+                ewi.DataDokumentu = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
-                if (konfiguracja.DataEwidencji == SubDataEwi.DataDokumentu)
+                if (konfiguracja.DataEwidencji == SubDataEwi.DataDokumentu || konfiguracja.DataEwidencji == SubDataEwi.DataWystawienia)
                 {
-                    ewi.DataEwidencji = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataEwidencji = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
 
                 if (konfiguracja.DataOperacji == SubDataEwi2.DataWystawienia)
                 {
-                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
                 else if (konfiguracja.DataOperacji == SubDataEwi2.DataSprzedazy)
                 {
-                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataSprzedazy, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataSprzedazy, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
                 else if (konfiguracja.DataOperacji == SubDataEwi2.DataOtrzymania)
                 {
-                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataOtrzymania, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataOperacji = (Date)DateTime.ParseExact(dok.DataOtrzymania, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
+                if (konfiguracja.DataEwidencji == SubDataEwi.DataOperacji) ewi.DataEwidencji = ewi.DataOperacji;
 
                 if (konfiguracja.DataWplywu == SubDataEwi2.DataWystawienia)
                 {
-                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
                 else if (konfiguracja.DataWplywu == SubDataEwi2.DataSprzedazy)
                 {
-                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataSprzedazy, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataSprzedazy, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
                 else if (konfiguracja.DataWplywu == SubDataEwi2.DataOtrzymania)
                 {
-                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataOtrzymania, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                    ewi.DataWplywu = (Date)DateTime.ParseExact(dok.DataOtrzymania, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 }
 
                 if (dok.TypDokumentu == "PA") czyParagon = true;
@@ -599,6 +598,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     }
                 }
 
+                Currency dokBrutto = new Currency(Double.Parse(dok.WartoscBrutto, CultureInfo.InvariantCulture) * parCurs);
+                if (dokBrutto != ewiBrutto)
+                    dokORoznejWartosci.Add($"Dokument {dok.PelnyNumerDokumentu}: wartość brutto {dokBrutto} różni się od sumy pozycji {ewiBrutto}.");
+
                 #endregion
 
                 #region płatność i termin płatności
@@ -657,8 +660,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                             {
                                 if (dok.TerminPlatnosci != "")
                                 {
-                                    Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
-                                    Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                                    Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                                    Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
                                     bool czyGotowka = false;
 
@@ -684,7 +687,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                     if (czyGotowka)
                                     {
                                         platZNadania.SposobZaplaty = mapPl.SposobZaplaty;
-                                        platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                                        platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                                     }
                                 }
                                 else
@@ -704,8 +707,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     {
                         if (dok.TerminPlatnosci != "")
                         {
-                            Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
-                            Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                            Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+                            Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
                             bool czyGotowka = false;
 
@@ -728,7 +731,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                             if (czyGotowka)
                             {
                                 platZNadania.SposobZaplaty = sposobZaplPrzelew;
-                                platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                                platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                             }
                         }
                         else
@@ -873,7 +876,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     doc.Opis = dok.Uwagi;
                 }
                 doc.Obcy.Numer = dok.PelnyNumerDokumentu;
-                doc.Data = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddhhmmss", CultureInfo.InvariantCulture);
+                doc.Data = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 doc.DataOtrzymania = doc.Data;
 
                 var ilePozDhpDsub = dok.GetPozycjeSub;

@@ -61,14 +61,13 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                 {
                                     nowyKod = nowyKod.Substring(0, 20);
                                 }
-                                // The result of this check is not used; the cut code is assigned
-                                // whether or not another partner already has it.
+                                // A cut code another partner already has gives "?", so the ERP numbers it.
                                 string k2 = FactoryKontrahent.SprawdzKodKontrahenta2(session, nowyKod, kon.ID, kontrahentSubiekt.NazwaPelna);
-                                kon.Kod = nowyKod;
+                                kon.Kod = k2;
                             }
                             else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikSubiektSuffix)
                             {
-                                kon.Kod = konfiguracja.SuffixKontrahenta + "?";
+                                kon.Kod = kontrahentSubiekt.Kod + konfiguracja.SuffixKontrahenta;
                             }
                             else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikNIP)
                             {
@@ -305,13 +304,13 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 if (wgKodu.Nazwa != NazwaKon)
                 {
-                    // A match on the row being created itself does not advance the series; the
-                    // loop repeats with the same code.
+                    // A code held by the row being created itself is free for it.
                     if (!(wgKodu.ID == IdNew))
                     {
                         znakSerii = PobierzKolejnyZnakSerii(znakSerii);
                         nowy = nowykod + znakSerii;
                     }
+                    else return nowy;
                 }
                 else
                 {
@@ -385,7 +384,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     if (bx)
                     {
                         string t = fcKod + sx;
-                        if (t.Length > 19)
+                        if (t.Length > 20)
                         {
                             fcKod = fcKod.Substring(0, 15);
 

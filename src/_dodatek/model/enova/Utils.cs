@@ -124,6 +124,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             {
                 kod = "";
             }
+            else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikSubiektSuffix)
+            {
+                kod = kod + konfiguracja.SuffixKontrahenta;
+            }
             else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikNIP)
             {
                 if (!string.IsNullOrEmpty(KS.NIPKontrahenta))

@@ -5,7 +5,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
 {
     /// <summary>
     /// The header of a KP, KW, BP or BW document: 1 type, 2 number, 3 number extension, 4 full
-    /// number, 5 contractor code, 6 contractor short name, 7 issue date (yyyyMMddhhmmss), 8 amount,
+    /// number, 5 contractor code, 6 contractor short name, 7 issue date (yyyyMMddHHmmss), 8 amount,
     /// 9 description, 10 bank name or cash-desk code, 11 account number ("12 1020 3456 7890") or
     /// cash-desk name, 12 currency. Lines glued behind the header are not read.
     /// </summary>
