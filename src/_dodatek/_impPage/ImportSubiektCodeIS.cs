@@ -1292,11 +1292,13 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             }
             else
             {
+                // The description as it is stored, so the duplicate check finds an empty one too.
+                string opis = dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis;
                 RowCondition condition = new FieldCondition.Equal("Raport", raport);
                 condition &= new FieldCondition.Equal("DataDokumentu", dataZaplaty);
                 condition &= new FieldCondition.Equal("Kwota", new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ","))));
                 condition &= new FieldCondition.Equal("Podmiot", podmiot);
-                condition &= new FieldCondition.Equal("Opis", dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis);
+                condition &= new FieldCondition.Equal("Opis", opis);
                 if (ewidencja is Soneta.Kasa.Kasa)
                 {
                     condition &= new FieldCondition.Equal("NumerDokumentu", dokInfo.NumerDokumentu);
@@ -1327,7 +1329,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                     zaplata.DataDokumentu = dataZaplaty;
                     zaplata.Kwota = new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ",")));
                     zaplata.Podmiot = podmiot;
-                    zaplata.Opis = dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis;
+                    zaplata.Opis = opis;
                     licznikDodanychDokKas++;
                 }
             }
@@ -1399,11 +1401,12 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             {
                 // The duplicate check uses the same fields as zapiszJakoRaporty, but is tied to
                 // the register-type report.
+                string opis = dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis;
                 RowCondition condition1 = new FieldCondition.Equal("Raport", raportEwidencji);
                 condition1 &= new FieldCondition.Equal("DataDokumentu", dataZaplaty);
                 condition1 &= new FieldCondition.Equal("Kwota", new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ","))));
                 condition1 &= new FieldCondition.Equal("Podmiot", podmiot);
-                condition1 &= new FieldCondition.Equal("Opis", dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis);
+                condition1 &= new FieldCondition.Equal("Opis", opis);
                 if (ewidencja is Soneta.Kasa.Kasa)
                 {
                     condition1 &= new FieldCondition.Equal("NumerDokumentu", dokInfo.NumerDokumentu);
@@ -1434,7 +1437,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                     zaplata.DataDokumentu = dataZaplaty;
                     zaplata.Kwota = new Currency(decimal.Parse(dokInfo.WartoscDokumentuKasowego.Replace(".", ",")));
                     zaplata.Podmiot = podmiot;
-                    zaplata.Opis = dokInfo.Opis == string.Empty ? "Brak opisu" : dokInfo.Opis;
+                    zaplata.Opis = opis;
                     licznikDodanychDokKas++;
                 }
             }
