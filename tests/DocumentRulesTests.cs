@@ -97,6 +97,11 @@ namespace PriveTec.ImportSubiekt.Tests
             var fs = Assert.Single(dokumenty);
             Assert.Equal(("FS", "A"), (fs.TypDokumentu, fs.KodIdentyfikacyjnyKontrahenta));
             Assert.Equal(new[] { ("23", "123.0000"), ("8", "10.8000") }, fs.GetPozycje.Select(p => (p.VatTekst, p.WartoscBrutto)));
+
+            // A file without contractors is read to its last line with no error.
+            var log = new Log("t");
+            Assert.Single(ImportSubiektCodeIS.WczytajDokumentyEwidencja(linie.Skip(9).ToList(), null, new Info(""), log, MetodaImportuEwidencji.Domyslna));
+            Assert.Empty(log.Lines);
         }
 
         [Fact]

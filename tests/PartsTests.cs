@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using PriveTec.ImportSubiekt._config;
 using PriveTec.ImportSubiekt._config.model;
@@ -68,6 +70,11 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Equal(new[] { ("BW", "Bank Testowy", "12 1020 3456 7890", "61.50"), ("KP", "KASA", "Kasa główna", "173.00") },
                 kasowe.Select(d => (d.TypDokumentu, d.NazwaBanku_KodKasy, d.NumerRach_NazwaKasy, d.WartoscDokumentuKasowego)));
             Assert.Equal(new[] { ("KOWAL", "Kraków"), ("HURT", "Berlin") }, plik.GetKontrahenci().Select(k => (k.Kod, k.Miasto)));
+            // Without the contractor section the last document, a BW, ends at the end of the file.
+            var bezKontrahentow = Path.GetTempFileName();
+            var cp1250 = Encoding.GetEncoding(1250);
+            File.WriteAllLines(bezKontrahentow, File.ReadAllLines(Dane("przyklad.epp"), cp1250).TakeWhile(l => l != "\"KONTRAHENCI\"").SkipLast(1), cp1250);
+            Assert.Equal(new[] { "BW", "KP" }, new FileHelper(bezKontrahentow).GetNaglowkiKasBank(null).Select(d => d.TypDokumentu));
             Assert.Equal(2, plik.LiczPrzecinki("\"a\",1,\"b, c\""));
             Assert.Equal(1, plik.LiczPrzecinki("a,"));
 

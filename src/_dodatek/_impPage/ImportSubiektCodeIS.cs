@@ -319,8 +319,8 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 try
                 {
                     // Register documents come before the contractor section, so this pass stops
-                    // once it reaches that section.
-                    if (_rows[i + 1].StartsWith("\"KONTRAHENCI\"") || _rows[i + 1].StartsWith("KONTRAHENCI"))
+                    // once it reaches that section; the last line has no next line to look at.
+                    if (i + 1 < _rows.Count && (_rows[i + 1].StartsWith("\"KONTRAHENCI\"") || _rows[i + 1].StartsWith("KONTRAHENCI")))
                         break;
 
                     if (_rows[i].StartsWith("[NAGLOWEK]"))

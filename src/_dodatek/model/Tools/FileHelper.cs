@@ -96,10 +96,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                     {
                         List<string> dataTemp = GetZawartosc(i + 1);
                         string infoStr = "";
-                        // Joins up to 24 following lines, skipping blanks, and stops at a blank
-                        // line followed by the next header; with no blank line, text from later
-                        // sections can be joined in.
-                        for (int j = 1; j < 25; j++)
+                        // Joins up to 24 following lines, skipping blanks, and stops at the end of
+                        // the file or at a blank line followed by the next header or the end; with
+                        // no blank line, text from later sections can be joined in.
+                        for (int j = 1; j < 25 && i + j < _rows.Count; j++)
                         {
                             if (_rows[i + j] != "")
                             {
@@ -107,7 +107,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                             }
                             else
                             {
-                                if (_rows[i + j + 1].StartsWith("[NAGLOWEK]"))
+                                if (i + j + 1 == _rows.Count || _rows[i + j + 1].StartsWith("[NAGLOWEK]"))
                                 {
                                     break;
                                 }
