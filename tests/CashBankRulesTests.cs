@@ -92,7 +92,8 @@ namespace PriveTec.ImportSubiekt.Tests
             Rejestr<RachunekBankowyFirmy>(login, "INNY", TypDanychESP.Raporty, OkresRaportuESP.WgMiesiaca, b => b.Rachunek.Bank.Nazwa = "Inny Bank");
             var bank = Rejestr<RachunekBankowyFirmy>(login, "BANK", TypDanychESP.Raporty, OkresRaportuESP.WgMiesiaca, b => b.Rachunek.Bank.Nazwa = "Bank Testowy");
 
-            Importuj(login, Kasowe(Kasowy("BP", 7, "A", "20250120000000", "99.99", "Przelew", "Bank Testowy", "12 1020 3456 7890")), out _, kas: true);
+            // An account number without a space does not stop the matching by bank name.
+            Importuj(login, Kasowe(Kasowy("BP", 7, "A", "20250120000000", "99.99", "Przelew", "Bank Testowy", "12102034567890")), out _, kas: true);
 
             using var s = login.CreateSession(false, false);
             var wplata = Assert.IsType<WplataRaport>(Assert.Single(KasaModule.GetInstance(s).Zaplaty));

@@ -66,6 +66,7 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Same(alfa, Znajdz("NipNazwa", poNazwie));
             Assert.Same(alfa, Znajdz("KodNip", poNip));
             Assert.Same(alfa, Znajdz("NipKodNazwa", poKodzie));
+            Assert.Same(alfa, Znajdz("NipKod", new KontrahentSub { Kod = "ALFA", NazwaPelna = "Inna" }));
 
             alfa.Blokada = true;
             Ustaw(login, "ZablokowaniKontrahenci", true);
@@ -105,6 +106,9 @@ namespace PriveTec.ImportSubiekt.Tests
             Assert.Equal(new[] { "KOWAL", "HURT" }, kontrahenci.Select(k => k.Kod));
             Assert.Equal(("Kraków", "123-456-32-18", "PL"), (kontrahenci[0].Miasto, kontrahenci[0].NIPKontrahenta, kontrahenci[0].PrefiksPanstwaUEKontrahenta));
             Assert.Equal(("Hurt GmbH", "Niemcy", "DE"), (kontrahenci[1].NazwaPelna, kontrahenci[1].PanstwoKontrahenta, kontrahenci[1].PrefiksPanstwaUEKontrahenta));
+            // A short record on the last line is read as it is, and the others stay.
+            var zKrotkim = _dodatek._impPage.ImportSubiektCodeIS.WczytajKontrahentow(linie.SkipLast(1).Append("3,\"KROTKI\"").ToList(), new Log("t"));
+            Assert.Equal(new[] { "KOWAL", "HURT", null }, zKrotkim.Select(k => k.Kod));
         }
     }
 }

@@ -75,6 +75,10 @@ namespace PriveTec.ImportSubiekt.Tests
             var cp1250 = Encoding.GetEncoding(1250);
             File.WriteAllLines(bezKontrahentow, File.ReadAllLines(Dane("przyklad.epp"), cp1250).TakeWhile(l => l != "\"KONTRAHENCI\"").SkipLast(1), cp1250);
             Assert.Equal(new[] { "BW", "KP" }, new FileHelper(bezKontrahentow).GetNaglowkiKasBank(null).Select(d => d.TypDokumentu));
+            // A short contractor record on the last line is read as it is, and the others stay.
+            var krotkiNaKoncu = Path.GetTempFileName();
+            File.WriteAllLines(krotkiNaKoncu, File.ReadAllLines(Dane("przyklad.epp"), cp1250).Where(l => l != "").Append("3,\"KROTKI\""), cp1250);
+            Assert.Equal(new[] { "KOWAL", "HURT", null }, new FileHelper(krotkiNaKoncu).GetKontrahenci().Select(k => k.Kod));
             Assert.Equal(2, plik.LiczPrzecinki("\"a\",1,\"b, c\""));
             Assert.Equal(1, plik.LiczPrzecinki("a,"));
 
@@ -88,7 +92,7 @@ namespace PriveTec.ImportSubiekt.Tests
         {
             Assert.Equal(new[] { "a,b", "c", "", "d" }, ToolsUtils.Split("\"a,b\",c,,\"d\"", ','));
             Assert.Equal(new[] { "" }, ToolsUtils.Split("", ','));
-            Assert.Equal(("x", "x\""), (ToolsUtils.UsunCudzyslowy("\"x\""), ToolsUtils.UsunCudzyslowy("x\"")));
+            Assert.Equal(("x", "x\"", "\""), (ToolsUtils.UsunCudzyslowy("\"x\""), ToolsUtils.UsunCudzyslowy("x\""), ToolsUtils.UsunCudzyslowy("\"")));
         }
 
         [Fact]

@@ -93,13 +93,14 @@ namespace PriveTec.ImportSubiekt.Tests
             defs.AddRow(zue);
             var wiersz = new DocAdvancedDef(s) { DefinicjaDokC = UstawieniaConfigEnova.PobierzDefinicje(s).Single(d => d.TypDokumentu == "FZ"), DefinicjaPL = defs.WgSymbolu["ZR"], DefinicjaUE = zue };
             var cx = Context.Empty.Clone(s);
-            cx.Set(new ArrayListImpSubiektDefDok { wiersz });
+            // A new row with no document type yet is saved with the others.
+            cx.Set(new ArrayListImpSubiektDefDok { wiersz, new DocAdvancedDef(s) { DefinicjaPL = defs.WgSymbolu["ZR"] } });
 
             Assert.Null(wiersz.OnCommitting(cx));
 
-            var zapisane = new UstawieniaConfigEnova(s).DefinicjeDokZaaw.Single();
+            var zapisane = new UstawieniaConfigEnova(s).DefinicjeDokZaaw.First();
             Assert.Equal(("FZ", "ZR", "ZUE", null), (zapisane.DefinicjaDokC.TypDokumentu, zapisane.DefinicjaPL.Symbol, zapisane.DefinicjaUE.Symbol, zapisane.DefinicjaOT));
-            Assert.Single(DocAdvancedDef2.PobierzdefinicjeZaawConfig(s, UstawieniaConfigEnova.PobierzDefinicje(s)));
+            Assert.Equal(new[] { "FZ", null }, DocAdvancedDef2.PobierzdefinicjeZaawConfig(s, UstawieniaConfigEnova.PobierzDefinicje(s)).Select(d => d.DefinicjaDokC?.TypDokumentu));
         }
 
         [Fact]

@@ -658,10 +658,10 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                                 break;
 
                             // A contractor record is complete when it splits into at least 29
-                            // comma-separated fields. Until then, up to 24 following lines are
-                            // appended with no separator.
+                            // comma-separated fields. Until then, up to 24 following lines, up to
+                            // the end of the file, are appended with no separator.
                             var items = 0;
-                            for (int j = 1; j < 25; j++)
+                            for (int j = 1; j < 25 && i + j < _rows.Count; j++)
                             {
                                 var split = Utils.Split(linia, new char[] { ',' });
                                 items = split.Count();
@@ -1147,7 +1147,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
         /// <summary>
         /// Splits an account number on spaces. The first part is CS, the second is Kierunek, and
         /// the rest are joined into Numer. For example, "12 1020 3456 7890" gives CS "12", Kierunek
-        /// "1020" and Numer "34567890". It needs at least two parts.
+        /// "1020" and Numer "34567890". A number without a space gives an empty Kierunek and Numer.
         /// </summary>
         private static Dictionary<string, string> getNumerSubiektDict(string numerSubiekt)
         {
@@ -1155,7 +1155,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             var skladowe = numerSubiekt.Split(' ');
 
             retDict.Add("CS", skladowe[0]);
-            retDict.Add("Kierunek", skladowe[1]);
+            retDict.Add("Kierunek", skladowe.Length > 1 ? skladowe[1] : "");
             var numer = skladowe.Skip(2).Take(skladowe.Length - 2);
             retDict.Add("Numer", string.Join("", numer));
 

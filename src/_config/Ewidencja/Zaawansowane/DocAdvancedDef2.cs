@@ -169,7 +169,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
                 }
                 retlists.Add(new DocAdvancedDef2()
                 {
-                    DefinicjaDokC = item.DefinicjaDokC.TypDokumentu,
+                    DefinicjaDokC = item.DefinicjaDokC?.TypDokumentu,
                     DefinicjaPL = pl,
                     DefinicjaUE = ue,
                     DefinicjaOT = ot

@@ -227,9 +227,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                             else
                             {
                                 int liczbaprzecin = 0;
-                                // Appends at most 24 following lines; a record still short of 29
-                                // commas after that is added as it is.
-                                for (int re = 1; re < 25; re++)
+                                // Appends at most 24 following lines, up to the end of the file; a
+                                // record still short of 29 commas after that is added as it is.
+                                for (int re = 1; re < 25 && i + re < _rows.Count; re++)
                                 {
                                     liczbaprzecin = LiczPrzecinki(lineTemp);
                                     if (liczbaprzecin < 29) // 29 przecinków powinno być zawsze na jednym wierszu

@@ -22,7 +22,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
         {
             // Removes one pair of outer quotes only; a single lone quote is returned unchanged,
             // and a null argument throws.
-            if (napis.StartsWith("\"") && napis.EndsWith("\""))
+            if (napis.Length > 1 && napis.StartsWith("\"") && napis.EndsWith("\""))
             {
                 napis = napis.Substring(1, napis.Length - 2);
             }

@@ -403,9 +403,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         string nip = "";
                         if (kon.NIPKontrahenta != "" && kon.NIPKontrahenta != null)
                         {
-                            // Throws when KodPanstwaKontrahenta is null; the catch below then only
-                            // logs and the partner has no VAT number.
-                            if (kon.NIPKontrahenta.ToUpper().Contains(kon.KodPanstwaKontrahenta.ToUpper()))
+                            // A missing country code counts as contained, so the NIP is kept as it is.
+                            if (kon.NIPKontrahenta.ToUpper().Contains((kon.KodPanstwaKontrahenta ?? "").ToUpper()))
                             {
                                 nip = kon.NIPKontrahenta;
                                 nip = FactoryKontrahent.PoprawPodwojnyKrajNIP(nip);

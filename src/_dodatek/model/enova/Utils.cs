@@ -149,9 +149,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             // Writes back an empty prefix into the source object, so later callers see "" instead
             // of null.
             if (KS.PrefiksPanstwaUEKontrahenta == null) KS.PrefiksPanstwaUEKontrahenta = "";
+            if (string.IsNullOrEmpty(KS.NIPKontrahenta)) return null;
 
-            // Reads NIPKontrahenta before the empty check below, so a null NIP throws here rather
-            // than returning null.
             string nip = KS.NIPKontrahenta.Replace(".", "").Replace(" ", "");
             // nip keeps dashes, nip2 removes them, e.g. "123-45.67 89" gives "123-456789" and
             // "123456789".
@@ -168,7 +167,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             {
                 nipPl = nip; nip2Pl = nip2;
             }
-            if (string.IsNullOrEmpty(KS.NIPKontrahenta)) return null;
 
             // Tries the raw text first, then each cleaned variant, each against NIP and then EU
             // VAT; the first hit wins, so order sets which partner is chosen when several match.
