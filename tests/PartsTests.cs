@@ -73,11 +73,12 @@ namespace PriveTec.ImportSubiekt.Tests
             // Without the contractor section the last document, a BW, ends at the end of the file.
             var bezKontrahentow = Path.GetTempFileName();
             var cp1250 = Encoding.GetEncoding(1250);
-            File.WriteAllLines(bezKontrahentow, File.ReadAllLines(Dane("przyklad.epp"), cp1250).TakeWhile(l => l != "\"KONTRAHENCI\"").SkipLast(1), cp1250);
+            var linie = File.ReadAllLines(Dane("przyklad.epp"), cp1250);
+            File.WriteAllLines(bezKontrahentow, linie.TakeWhile(l => l != "\"KONTRAHENCI\"").SkipLast(1), cp1250);
             Assert.Equal(new[] { "BW", "KP" }, new FileHelper(bezKontrahentow).GetNaglowkiKasBank(null).Select(d => d.TypDokumentu));
             // A short contractor record on the last line is read as it is, and the others stay.
             var krotkiNaKoncu = Path.GetTempFileName();
-            File.WriteAllLines(krotkiNaKoncu, File.ReadAllLines(Dane("przyklad.epp"), cp1250).Where(l => l != "").Append("3,\"KROTKI\""), cp1250);
+            File.WriteAllLines(krotkiNaKoncu, linie.Where(l => l != "").Append("3,\"KROTKI\""), cp1250);
             Assert.Equal(new[] { "KOWAL", "HURT", null }, new FileHelper(krotkiNaKoncu).GetKontrahenci().Select(k => k.Kod));
             Assert.Equal(2, plik.LiczPrzecinki("\"a\",1,\"b, c\""));
             Assert.Equal(1, plik.LiczPrzecinki("a,"));
