@@ -12,7 +12,7 @@ using static PriveTec.ImportSubiekt.Tests.TestHost;
 
 namespace PriveTec.ImportSubiekt.Tests
 {
-    /// <summary>Job 1: importing an EPP file, behind the licence gate at ImportujSubiektPlik.</summary>
+    /// <summary>Importing an EPP file, behind the licence gate at ImportujSubiektPlik.</summary>
     public class ImportTests
     {
         [Fact]

@@ -25,7 +25,7 @@ using ToolsUtils = PriveTec.ImportSubiekt._dodatek.model.Tools.Utils;
 
 namespace PriveTec.ImportSubiekt.Tests
 {
-    /// <summary>Jobs 6 to 12: the parts of the add-in used on their own.</summary>
+    /// <summary>The parts of the add-in used on their own.</summary>
     public class PartsTests
     {
         [Fact]

@@ -17,7 +17,7 @@ using static PriveTec.ImportSubiekt.Tests.TestHost;
 
 namespace PriveTec.ImportSubiekt.Tests
 {
-    /// <summary>Jobs 2 to 5: the settings pages and the import parameters form.</summary>
+    /// <summary>The settings pages and the import parameters form.</summary>
     public class SettingsTests
     {
         static void OdmowaLicencji(Func<Context, object> strona)
