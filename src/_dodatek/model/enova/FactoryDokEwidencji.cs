@@ -125,14 +125,14 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     {
                         // This assumes a mapping exists for the type. If there is none, defDokC is
                         // null, and the outer catch logs the error and skips the document.
-                        ConfigDefinicjeDok defDokC = konfiguracja.DefinicjeDok.Where(d => (int)d.KatDokumentu == 1202 && d.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
+                        ConfigDefinicjeDok defDokC = konfiguracja.DefinicjeDok.Where(d => d.KatDokumentu == TypDokumentu.ZakupEwidencja && d.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
 
                         defDokKor = cm.DefDokumentow.WgSymbolu[defDokC.SymbolDefinicji];
 
                         // The flag is set when any advanced purchase definition exists. docAdvDef
                         // is then looked up by type only and may be null, and in that case the
                         // plain definition above is kept.
-                        if (konfiguracja.DefinicjeDokZaaw.Where(d => (int)d.DefinicjaDokC.KatDokumentu == 1202).ToList().Count > 0)
+                        if (konfiguracja.DefinicjeDokZaaw.Where(d => d.DefinicjaDokC.KatDokumentu == TypDokumentu.ZakupEwidencja).ToList().Count > 0)
                         {
                             czyZaawansDef = true;
                             docAdvDef = konfiguracja.DefinicjeDokZaaw.Where(d => d.DefinicjaDokC.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
@@ -151,11 +151,11 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     }
                     else
                     {
-                        ConfigDefinicjeDok defDokC = konfiguracja.DefinicjeDok.Where(d => (int)d.KatDokumentu == 1201 && d.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
+                        ConfigDefinicjeDok defDokC = konfiguracja.DefinicjeDok.Where(d => d.KatDokumentu == TypDokumentu.SprzedażEwidencja && d.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
 
                         defDokKor = cm.DefDokumentow.WgSymbolu[defDokC.SymbolDefinicji];
 
-                        if (konfiguracja.DefinicjeDokZaaw.Where(d => (int)d.DefinicjaDokC.KatDokumentu == 1201).ToList().Count > 0)
+                        if (konfiguracja.DefinicjeDokZaaw.Where(d => d.DefinicjaDokC.KatDokumentu == TypDokumentu.SprzedażEwidencja).ToList().Count > 0)
                         {
                             czyZaawansDef = true;
                             docAdvDef = konfiguracja.DefinicjeDokZaaw.Where(d => d.DefinicjaDokC.TypDokumentu == dok.TypDokumentu).FirstOrDefault();
