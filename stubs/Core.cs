@@ -147,10 +147,6 @@ namespace Soneta.EwidencjaVat
         Uslugi = 1
     }
 
-    public class NagEwidencjiVAT
-    {
-    }
-
     /// <summary>A VAT-register entry: when it is added the host dates it today and gives it one payment of its gross.</summary>
     public abstract class HandlowyEwidencja : DokEwidencji
     {
@@ -162,7 +158,6 @@ namespace Soneta.EwidencjaVat
         public Date DataOperacji { get; set; }
         public Kontrahent Podmiot { get; set; }
         public StanEwidencji Stan { get; set; }
-        public NagEwidencjiVAT NagEwidencjiVAT { get; } = new NagEwidencjiVAT();
         public SubTable<Platnosc> Platnosci => new SubTable<Platnosc>(() => platnosci);
 
         internal override void OnAdded()

@@ -67,8 +67,6 @@ namespace PriveTec.ImportSubiekt._config.model
             _TerminWdniuPlatnosciGotowka = _confRALDALIA.GetValue<bool>(session, _confRALDALIA.nazwaTerminWdniuPlatnosciGotowka, _confRALDALIA.defaultTerminWdniuPlatnosciGotowka);
             czyMapowacPlat = _confRALDALIA.GetValue<bool>(session, _confRALDALIA.nazwacbCzyMapowacPlatnosc, _confRALDALIA.defaultcbCzyMapowacPlatnosc);
 
-            // This empty list is replaced at once by the loaded one on the next line.
-            mapowaniePlat = new List<MapowaniePlatnosci>();
             mapowaniePlat = MapowaniePlatnosci2.PobierzGrupyConfig(session);
 
             SposobZaplatyPrzelew = _confRALDALIA.GetValue<Guid>(session, _confRALDALIA.nazwaSposobZaplatyPrzelew_conf, _confRALDALIA.defaultSposobZaplatyPrzelew_conf);

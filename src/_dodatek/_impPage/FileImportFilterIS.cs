@@ -76,12 +76,12 @@ public class FileImportFilterIS : ImportFilter, ISessionable
                     // Replaces the log created in CreateReader10, so each import run writes to a
                     // fresh log.
                     log = new Log("Szczegóły Import Subiekt");
-                    log.WriteLine(DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ROZPOCZĘCIE IMPORTU");
+                    log.WriteLine(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ROZPOCZĘCIE IMPORTU");
                     log.WriteLine("=========================================================");
                     // Any exception here skips the closing log lines and the result message.
                     bool result = ImportSubiektCodeIS.ImportujSubiektPlik(Params, log, Session, namedStream);
                     log.WriteLine("=========================================================");
-                    log.WriteLine(DateTime.Now.ToShortDateString().ToString() + " " + DateTime.Now.ToLongTimeString().ToString() + " ==> ZAKOŃCZONO IMPORT");
+                    log.WriteLine(DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString() + " ==> ZAKOŃCZONO IMPORT");
                     // A false result still returns normally; the user is pointed to the log for
                     // details.
                     if (result)

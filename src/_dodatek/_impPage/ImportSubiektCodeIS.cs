@@ -90,7 +90,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 log.WriteLine("PODSUMOWANIE: ");
             }
 
-            if ((Params.boolKontrahenciSubiekt))
+            if (Params.boolKontrahenciSubiekt)
             {
                 log.WriteLine(" ==> Kontrahenci:              " + licznikDodanychKontrahentow.ToString());
             }
@@ -194,9 +194,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             if (Params.boolKontrahenciSubiekt && KontrahenciSubL.Count > 0)
             {
                 Trace.Write("Zapis Kontrahentów do Enova...", "Progress");
-                var tmpPom = DodajEnovaKontrahenci(Params, KontrahenciSubL, konfiguracja, session, ref log, ref licznikDodanychKontrahentow);
-
-                if (!tmpPom)
+                if (!DodajEnovaKontrahenci(Params, KontrahenciSubL, konfiguracja, session, ref log, ref licznikDodanychKontrahentow))
                 {
                     licznikDodanychKontrahentow = 0;
                     poprawnieZakonczono = false;
@@ -206,8 +204,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             if ((Params.boolDokSubiektSPT || Params.boolDokSubiektZR) && DokEwidencjiSubL.Count > 0)
             {
                 Trace.Write("Zapis Dokumentów Ewidencji do Enova...", "Progress");
-                var tmpPom2 = DodajEnovaDokumentyEwidencji(Params, DokEwidencjiSubL, KontrahenciSubL, konfiguracja, session, ref log, ref licznikDodanychDokEwi);
-                if (!tmpPom2)
+                if (!DodajEnovaDokumentyEwidencji(Params, DokEwidencjiSubL, KontrahenciSubL, konfiguracja, session, ref log, ref licznikDodanychDokEwi))
                 {
                     licznikDodanychDokEwi = 0;
                     poprawnieZakonczono = false;
@@ -239,8 +236,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             {
                 for (int i = 0; i < howManyLinesRead; i++)
                 {
-                    string line = "";
-                    line = r.ReadLine();
+                    string line = r.ReadLine();
                     if (line != null)
                     {
                         infoLinie.Add(line);
@@ -833,10 +829,8 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
 
             try
             {
-                var dokKas = list.Where(dokument => dokument.TypDokumentu == "KP" || dokument.TypDokumentu == "KW");
-                var dokBank = list.Where(dokument => dokument.TypDokumentu == "BP" || dokument.TypDokumentu == "BW");
-                _dokumentyKasowe = dokKas.ToList();
-                _dokumentyBankowe = dokBank.ToList();
+                _dokumentyKasowe = list.Where(dokument => dokument.TypDokumentu == "KP" || dokument.TypDokumentu == "KW").ToList();
+                _dokumentyBankowe = list.Where(dokument => dokument.TypDokumentu == "BP" || dokument.TypDokumentu == "BW").ToList();
 
                 licznikDodanychDokKas = 0;
                 int licznik = 1;
@@ -1271,7 +1265,6 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             {
                 podmiot = cm.Kontrahenci[Kontrahent.INCYDENTALNY];
             }
-            var defs = CoreModule.GetInstance(session);
             var ewidencja = km.EwidencjeSP[ewidencjaEnova.ID];
 
             RaportESP raport;

@@ -129,8 +129,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                         // Looks up the definition by the configured symbol, falling back to "SPT"
                         // when the setting is absent; any exception from the lookup leaves the
                         // property null instead of reaching the form.
-                        DefinicjaDokumentu temp = Soneta.Core.CoreModule.GetInstance(this.Session).DefDokumentow.WgSymbolu[ImportSubiekt._config._confRALDALIA.GetValue<string>(this.Session, "defDokSubiektSPT", "SPT")];
-                        _definicjaSprzedaz = temp;
+                        _definicjaSprzedaz = Soneta.Core.CoreModule.GetInstance(this.Session).DefDokumentow.WgSymbolu[ImportSubiekt._config._confRALDALIA.GetValue<string>(this.Session, "defDokSubiektSPT", "SPT")];
                     }
                     catch
                     {
@@ -165,8 +164,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                     {
                         // Same lazy lookup as the sales definition, with "ZR" as the fallback
                         // symbol and null on any failure.
-                        DefinicjaDokumentu temp = Soneta.Core.CoreModule.GetInstance(this.Session).DefDokumentow.WgSymbolu[ImportSubiekt._config._confRALDALIA.GetValue<string>(this.Session, "defDokSubiektZR", "ZR")];
-                        _definicjaZakup = temp;
+                        _definicjaZakup = Soneta.Core.CoreModule.GetInstance(this.Session).DefDokumentow.WgSymbolu[ImportSubiekt._config._confRALDALIA.GetValue<string>(this.Session, "defDokSubiektZR", "ZR")];
                     }
                     catch
                     {

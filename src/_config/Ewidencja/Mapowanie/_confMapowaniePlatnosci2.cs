@@ -124,12 +124,8 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
 
         public static List<MapowaniePlatnosci2> PobierzGrupy(Session session)
         {
-            List<MapowaniePlatnosci2> motywy = new List<MapowaniePlatnosci2>();
-
-
             string json = PobierzJSON(session);
-            motywy = DeserializerJSON(json);
-            return motywy;
+            return DeserializerJSON(json);
 
         }
 
@@ -147,9 +143,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
         public static string ZapiszGrupyConfig(List<MapowaniePlatnosci> list, Session session)
         {
             string wynik = "";
-            List<MapowaniePlatnosci2> mw = MapowaniePlatnosci2.castToMapowaniePlatnosci2(list);
-
-            string jsonString = SerializeJSON(mw);
+            string jsonString = SerializeJSON(castToMapowaniePlatnosci2(list));
             bool czyzrobione = ZapiszJSON(session, jsonString);
 
             if (czyzrobione)

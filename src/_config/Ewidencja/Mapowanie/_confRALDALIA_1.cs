@@ -197,7 +197,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
                 });
 
             }
-            string test = MapowaniePlatnosci2.ZapiszGrupyConfig(lg, Session);
+            MapowaniePlatnosci2.ZapiszGrupyConfig(lg, Session);
         }
 
 

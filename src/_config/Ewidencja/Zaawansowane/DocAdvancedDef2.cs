@@ -39,12 +39,8 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
 
         static List<DocAdvancedDef2> PobierzdefinicjeZaaw(Session session)
         {
-            List<DocAdvancedDef2> lista = new List<DocAdvancedDef2>();
-
             string json = PobierzJSON(session);
-            lista = DeserializerJSON(json);
-
-            return lista;
+            return DeserializerJSON(json);
         }
 
         public static List<DocAdvancedDef> PobierzdefinicjeZaawConfig(Session session, List<ConfigDefinicjeDok> DefinicjeDok)
@@ -57,9 +53,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
         {
             string response = "";
 
-            List<DocAdvancedDef2> convertedList = castToDocAdvancedDef2(list);
-
-            string json = SerializeJSON(convertedList);
+            string json = SerializeJSON(castToDocAdvancedDef2(list));
             bool response_save = ZapiszJSON(session, json);
             if(response_save)
             {

@@ -176,7 +176,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
                 });
 
             }
-            string test = DocAdvancedDef2.ZapiszGrupyConfig(lg, base.Session);
+            DocAdvancedDef2.ZapiszGrupyConfig(lg, base.Session);
         }
 
 

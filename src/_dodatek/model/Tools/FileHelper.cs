@@ -94,7 +94,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                     // catch below then stops the whole scan.
                     if (_rows[i].StartsWith("[NAGLOWEK]") && (_rows[i + 1].StartsWith("\"KP\"") || _rows[i + 1].StartsWith("\"KW\"") || _rows[i + 1].StartsWith("\"BP\"") || _rows[i + 1].StartsWith("\"BW\"")))
                     {
-                        List<string> dataTemp = GetZawartosc(i + 1);
                         string infoStr = "";
                         // Joins up to 24 following lines, skipping blanks, and stops at the end of
                         // the file or at a blank line followed by the next header or the end; with
@@ -120,7 +119,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                             // A header with no document type is dropped.
                             if (!string.IsNullOrEmpty(sub.TypDokumentu))
                             {
-                                bool boolZR = true;
                                 datasTemp.Add(sub);
                             }
                         }

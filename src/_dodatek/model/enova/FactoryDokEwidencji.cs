@@ -25,30 +25,22 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
     {
         List<string> dokORoznejWartosci = new List<string>();
 
-        int liczniknull = 1;
-
         public bool sprawdzZakup(string typ)
         {
             switch (typ)
             {
                 case "FZ":
                     return true;
-                    break;
                 case "RZ":
                     return true;
-                    break;
                 case "KFZ":
                     return true;
-                    break;
                 case "KRZ":
                     return true;
-                    break;
                 case "FR":
                     return true;
-                    break;
                 default:
                     return false;
-                    break;
             }
         }
 
@@ -58,25 +50,18 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             {
                 case "FS":
                     return true;
-                    break;
                 case "RS":
                     return true;
-                    break;
                 case "KFS":
                     return true;
-                    break;
                 case "KRS":
                     return true;
-                    break;
                 case "PA":
                     return true;
-                    break;
                 case "FM":
                     return true;
-                    break;
                 default:
                     return false;
-                    break;
             }
         }
 
@@ -84,9 +69,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
         {
             try
             {
-                HandelModule hm = HandelModule.GetInstance(session);
                 CoreModule cm = CoreModule.GetInstance(session);
-                Soneta.EwidencjaVat.EwidencjaVatModule em = Soneta.EwidencjaVat.EwidencjaVatModule.GetInstance(session);
 
                 Soneta.Core.DefinicjaDokumentu defDokKor = null;
 
@@ -365,10 +348,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 if (Params.MetodaImportuDokEwiSub == MetodaImportuEwidencji.Domyslna)
                 {
-                    var ilePozDhpDsub = dok.GetPozycje;
-                    foreach (PozDokEwidencjiSub dhp in ilePozDhpDsub)
+                    foreach (PozDokEwidencjiSub dhp in dok.GetPozycje)
                     {
-                        Soneta.EwidencjaVat.NagEwidencjiVAT nagEwiVAT = ewi.NagEwidencjiVAT;
                         Soneta.EwidencjaVat.EleEwidencjiVATT eleEwiVAT = Soneta.EwidencjaVat.EwidencjaVatModule.GetInstance(session).EleEwidencjiVATT;
                         Soneta.EwidencjaVat.ElemEwidencjiVAT eleEwiVATNew = null;
                         Soneta.Core.DefStawekVat defStawVat = CoreModule.GetInstance(session).DefStawekVat;
@@ -466,8 +447,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         // extension is active.
                         eleEwiVATNew.Rodzaj = Soneta.EwidencjaVat.RodzajZakupuVAT.T_E;
 
-                        Soneta.Core.DefinicjaDokumentu ewiDefi = ewi.Definicja;
-
                         if (sprawdzZakup(dok.TypDokumentu))
                         {
                             // A definition whose name contains "usług" marks the line as services.
@@ -500,9 +479,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                                     // The purchase kind is turned into a sales kind by its number.
                                     // This relies on both enums sharing the same numeric values.
-                                    int intRodzaj = (int)sprzDef.DomyslnyRodzajVAT;
-
-                                    eleEwiVATNew.RodzajSprzedazy = (Soneta.EwidencjaVat.RodzajSprzedazyVAT)Enum.ToObject(typeof(Soneta.EwidencjaVat.RodzajSprzedazyVAT), intRodzaj);
+                                    eleEwiVATNew.RodzajSprzedazy = (Soneta.EwidencjaVat.RodzajSprzedazyVAT)sprzDef.DomyslnyRodzajVAT;
 
                                 }
                             }
@@ -513,10 +490,8 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 else if (Params.MetodaImportuDokEwiSub == MetodaImportuEwidencji.SubiektDoSubiekt)
                 {
-                    var ilePozDhp = dok.GetPozycjeSub;
-                    foreach (PozDokEwidencjiSubDoSub dhp in ilePozDhp)
+                    foreach (PozDokEwidencjiSubDoSub dhp in dok.GetPozycjeSub)
                     {
-                        Soneta.EwidencjaVat.NagEwidencjiVAT nagEwiVAT = ewi.NagEwidencjiVAT;
                         Soneta.EwidencjaVat.EleEwidencjiVATT eleEwiVAT = Soneta.EwidencjaVat.EwidencjaVatModule.GetInstance(session).EleEwidencjiVATT;
                         Soneta.EwidencjaVat.ElemEwidencjiVAT eleEwiVATNew = null;
                         Soneta.Core.DefStawekVat defStawVat = CoreModule.GetInstance(session).DefStawekVat;
@@ -563,9 +538,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                 break;
                         }
 
-                        decimal vatProc;
-
-                        vatProc = default(decimal);
+                        decimal vatProc = default(decimal);
 
                         // If parsing fails, the exception is ignored and the rate stays zero. The
                         // line is still booked under the normal status at 0%.
@@ -613,13 +586,11 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 if (konfiguracja.cbZmienDomyslnaPlatnosc == true)
                 {
-                    Guid sposobZapGuidGot = konfiguracja.SposobZaplatyGotowka;
                     if (konfiguracja.SposobZaplatyGotowka != Guid.Empty)
                     {
                         sposoGot = sposobyZapl[konfiguracja.SposobZaplatyGotowka];
                     }
 
-                    Guid sposobZapGuidPrzel = konfiguracja.SposobZaplatyPrzelew;
                     if (konfiguracja.SposobZaplatyPrzelew != Guid.Empty)
                     {
                         sposobZaplPrzelew = sposobyZapl[konfiguracja.SposobZaplatyPrzelew];
@@ -879,10 +850,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                 doc.Data = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                 doc.DataOtrzymania = doc.Data;
 
-                var ilePozDhpDsub = dok.GetPozycjeSub;
-
-
-                foreach (PozDokEwidencjiSubDoSub dhp in ilePozDhpDsub)
+                foreach (PozDokEwidencjiSubDoSub dhp in dok.GetPozycjeSub)
                 {
                     // Items missing from the catalogue are logged and skipped, and the document is
                     // still created without them.
@@ -902,8 +870,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     Double cenaBrutto = Double.Parse(dhp.CenaBrutto, CultureInfo.InvariantCulture);
                     // The price is always in PLN. Gross or net is chosen by the document's
                     // OdBrutto setting.
-                    Currency cena = new Currency((doc.OdBrutto ? cenaBrutto : cenaNetto), "PLN");
-                    poz.Cena = cena;
+                    poz.Cena = new Currency(doc.OdBrutto ? cenaBrutto : cenaNetto, "PLN");
 
 
                     Double jIlosc = Double.Parse(dhp.JIloscJednostka, CultureInfo.InvariantCulture);

@@ -1,12 +1,10 @@
 using System;
 using Soneta.Business;
 using Soneta.CRM;
-using Soneta.Handel;
 using PriveTec.ImportSubiekt._dodatek.model.subiekt;
 using PriveTec.ImportSubiekt._config.model;
 using PriveTec.ImportSubiekt._config;
 using Soneta.Types;
-using Soneta.Towary;
 
 namespace PriveTec.ImportSubiekt._dodatek.model.enova
 {
@@ -23,19 +21,16 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
            Kontrahent kon = null;
             try
             {
-                HandelModule Handel = HandelModule.GetInstance(session);
-                TowaryModule towaryModule = TowaryModule.GetInstance(session);
                 CRMModule crm = CRMModule.GetInstance(session);
 
                 // Both the source code and the full name are required; without them nothing is
                 // looked up or created and null is returned.
                 if (!string.IsNullOrEmpty(kontrahentSubiekt.Kod) && !string.IsNullOrEmpty(kontrahentSubiekt.NazwaPelna))
                 {
-                    Kontrahent k = null;
                     // The lookup uses the same code-building rule as below, so a partner imported
                     // earlier under the cut or NIP-based code is found again instead of
                     // duplicated.
-                    k = Utils.GetKontrahent(session, false, kontrahentSubiekt, konfiguracja);
+                    Kontrahent k = Utils.GetKontrahent(session, false, kontrahentSubiekt, konfiguracja);
                     {
                         if (k == null)
                         {
@@ -62,8 +57,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                     nowyKod = nowyKod.Substring(0, 20);
                                 }
                                 // A cut code another partner already has gives "?", so the ERP numbers it.
-                                string k2 = FactoryKontrahent.SprawdzKodKontrahenta2(session, nowyKod, kon.ID, kontrahentSubiekt.NazwaPelna);
-                                kon.Kod = k2;
+                                kon.Kod = FactoryKontrahent.SprawdzKodKontrahenta2(session, nowyKod, kon.ID, kontrahentSubiekt.NazwaPelna);
                             }
                             else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikSubiektSuffix)
                             {
@@ -109,7 +103,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                         }
                                         else
                                         {
-                                            nip = (kontrahentSubiekt.NIPKontrahenta);
+                                            nip = kontrahentSubiekt.NIPKontrahenta;
                                             nip = FactoryKontrahent.PoprawPodwojnyKrajNIP(nip);
                                         }
                                     }
@@ -271,10 +265,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
         {
             CRMModule crm = CRMModule.GetInstance(session);
             string nowy = kod;
-            string nowykod = nowy;
 
             Kontrahent wgKodu = crm.Kontrahenci.WgKodu[nowy];
-            if ((wgKodu == null))
+            if (wgKodu == null)
             {
                 return nowy;
             }
@@ -300,7 +293,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             do
             {
                 Kontrahent wgKodu = crm.Kontrahenci.WgKodu[nowy];
-                if ((wgKodu == null)) return nowy;
+                if (wgKodu == null) return nowy;
 
                 if (wgKodu.Nazwa != NazwaKon)
                 {
@@ -363,8 +356,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             Kontrahent kontr = null;
             try
             {
-                HandelModule Handel = HandelModule.GetInstance(session);
-                TowaryModule towaryModule = TowaryModule.GetInstance(session);
                 CRMModule crm = CRMModule.GetInstance(session);
 
                

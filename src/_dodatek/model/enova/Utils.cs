@@ -111,7 +111,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
         /// </summary>
         private static Kontrahent GetKontrahentByKod(UstawieniaConfigEnova konfiguracja, Session session, CRMModule cm, KontrahentSub KS)
         {
-            Kontrahent k = null;
             string kod = KS.Kod;
             if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikSubiektCiete)
             {
@@ -139,8 +138,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     kod = "";
                 }
             }
-            k = cm.Kontrahenci.WgKodu[kod];
-            return k;
+            return cm.Kontrahenci.WgKodu[kod];
         }
         private static Kontrahent GetKontrahentbyNIP(UstawieniaConfigEnova konfiguracja, Session session, CRMModule cm, KontrahentSub KS)
         {
@@ -287,12 +285,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                     if (k == null && jeslibrakNIPszukajNazwa)
                     {
-                        var k2 = cm.Kontrahenci.WgNazwy[nazwaKon].GetNext();
-                        if (null != k2)
-                        {
-                            k = k2;
-                        }
-                        
+                        k = cm.Kontrahenci.WgNazwy[nazwaKon].GetNext();
                     }
                 }
             }

@@ -254,8 +254,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokFZ", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defZRDokFZ_conf", defSubiektZR);
-                    TypyDokDef newTypDok = new TypyDokDef("FZ", symbol, "defZRDokFZ_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("FZ", symbol, "defZRDokFZ_conf"));
                 }
 
 
@@ -263,16 +262,14 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokFR", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defZRDokFR_conf", defSubiektZR);
-                    TypyDokDef newTypDok = new TypyDokDef("FR", symbol, "defZRDokFR_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("FR", symbol, "defZRDokFR_conf"));
                 }
 
                 //faktura sprzedaży
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokFS", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defSPTDokFS_conf", defSubiektSPT);
-                    TypyDokDef newTypDok = new TypyDokDef("FS", symbol, "defSPTDokFS_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("FS", symbol, "defSPTDokFS_conf"));
                 }
 
 
@@ -280,55 +277,48 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokRZ", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defZRDokRZ_conf", defSubiektZR);
-                    TypyDokDef newTypDok = new TypyDokDef("RZ", symbol, "defZRDokRZ_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("RZ", symbol, "defZRDokRZ_conf"));
                 }
 
                 //rachunek sprzedaży
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokRS", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defSPTDokRS_conf", defSubiektSPT);
-                    TypyDokDef newTypDok = new TypyDokDef("RS", symbol, "defSPTDokRS_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("RS", symbol, "defSPTDokRS_conf"));
                 }
 
                 //korekta faktury zakupu
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokKFZ", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defZRDokKFZ_conf", defSubiektZR);
-                    TypyDokDef newTypDok = new TypyDokDef("KFZ", symbol, "defZRDokKFZ_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("KFZ", symbol, "defZRDokKFZ_conf"));
                 }
 
                 //korekta faktury sprzedaży
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokKFS", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defSPTDokKFS_conf", defSubiektSPT);
-                    TypyDokDef newTypDok = new TypyDokDef("KFS", symbol, "defSPTDokKFS_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("KFS", symbol, "defSPTDokKFS_conf"));
                 }
 
                 //korekta rachunku zakupu
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokKRZ", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defZRDokKRZ_conf", defSubiektZR);
-                    TypyDokDef newTypDok = new TypyDokDef("KRZ", symbol, "defZRDokKRZ_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("KRZ", symbol, "defZRDokKRZ_conf"));
                 }
 
                 //korekta rachunku sprzedaży
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokKRS", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defSPTDokKRS_conf", defSubiektSPT);
-                    TypyDokDef newTypDok = new TypyDokDef("KRS", symbol, "defSPTDokKRS_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("KRS", symbol, "defSPTDokKRS_conf"));
                 }
                 //paragon
                 if (_config._confRALDALIA.GetValue<bool>(sesja, "cbDokPA", false))
                 {
                     symbol = _config._confRALDALIA.GetValue<String>(sesja, "defSPTDokPA_conf", defSubiektSPT);
-                    TypyDokDef newTypDok = new TypyDokDef("PA", symbol, "defSPTDokPA_conf");
-                    types.Add(newTypDok);
+                    types.Add(new TypyDokDef("PA", symbol, "defSPTDokPA_conf"));
                 }
 
             }
@@ -368,8 +358,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                 List<PozDokEwidencjiSub> newList = new List<PozDokEwidencjiSub>();
                 foreach (String rowP in rows)
                 {
-                    PozDokEwidencjiSub dok = new PozDokEwidencjiSub(rowP);
-                    newList.Add(dok);
+                    newList.Add(new PozDokEwidencjiSub(rowP));
                 }
                 _pozycje = newList;
 
@@ -379,8 +368,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                 List<PozDokEwidencjiSubDoSub> newList = new List<PozDokEwidencjiSubDoSub>();
 
                 List<String> pozycjeNew = new List<string>();
-                // nrPozycji and nextIndex are set but never read in this method.
-                int nrPozycji = 1;
                 String currentRow = "";
                 // Rows arriving here may be physical lines of one position that was broken across
                 // lines; they are stitched back together before parsing. A row starts a new
@@ -391,7 +378,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
                     string[] dataDod = Utils.Split(rows[j], new char[] { ',' });
 
                     int currentIndex = -1;
-                    int nextIndex = -1;
 
                     try
                     {
@@ -435,8 +421,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
 
                 foreach (String rowP in pozycjeNew)
                 {
-                    PozDokEwidencjiSubDoSub dok = new PozDokEwidencjiSubDoSub(rowP);
-                    newList.Add(dok);
+                    newList.Add(new PozDokEwidencjiSubDoSub(rowP));
                 }
                 _pozycjeSub = newList;
             }
