@@ -321,7 +321,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
 
                     if (_rows[i].StartsWith("[NAGLOWEK]"))
                     {
-                        var temp = "";
+                        var naglowek = "";
                         var list = new List<string>();
                         for (int j = i + 1; j < _rows.Count; j++)
                         {
@@ -338,18 +338,18 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
 
                                 if (!string.IsNullOrEmpty(_rows[j]))
                                 {
-                                    temp = temp + _rows[j];
+                                    naglowek = naglowek + _rows[j];
                                 }
                             }
                             else
                                 break;
                         }
 
-                        var tmp = new DokEwidencjiSub(temp, list, importMetoda);
-                        tmp.NaglowekTXT = temp;
-                        if (tmp != null && !string.IsNullOrEmpty(tmp.TypDokumentu))
+                        var dokument = new DokEwidencjiSub(naglowek, list, importMetoda);
+                        dokument.NaglowekTXT = naglowek;
+                        if (dokument != null && !string.IsNullOrEmpty(dokument.TypDokumentu))
                         {
-                            subLista.Add(tmp);
+                            subLista.Add(dokument);
                         }
                     }
                 }
@@ -392,7 +392,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                         {
                             if (_rows[i].StartsWith("[NAGLOWEK]"))
                             {
-                                var temp = "";
+                                var naglowek = "";
                                 var list = new List<string>();
                                 for (int j = i + 1; j < _rows.Count; j++)
                                 {
@@ -406,18 +406,18 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                                         }
                                         if (!string.IsNullOrEmpty(_rows[j]))
                                         {
-                                            temp = temp + _rows[j];
+                                            naglowek = naglowek + _rows[j];
                                         }
                                     }
                                     else
                                         break;
                                 }
 
-                                var tmp = new DokEwidencjiSub(temp, list, importMetoda);
-                                tmp.NaglowekTXT = temp;
-                                if (tmp != null && !string.IsNullOrEmpty(tmp.TypDokumentu))
+                                var dokument = new DokEwidencjiSub(naglowek, list, importMetoda);
+                                dokument.NaglowekTXT = naglowek;
+                                if (dokument != null && !string.IsNullOrEmpty(dokument.TypDokumentu))
                                 {
-                                    subLista.Add(tmp);
+                                    subLista.Add(dokument);
                                 }
                             }
                         }
@@ -556,12 +556,12 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
             //czy przedostatni znak przed ostatnim " jest ,
             try
             {
-                var tmp = 0;
+                var liczbaCudzyslowow = 0;
                 for (int i = linia.Length - 1; i >= 0; i--)
                 {
                     if (linia[i] == '"')
                     {
-                        tmp++;
+                        liczbaCudzyslowow++;
                         if (i == linia.Length - 1)
                         {
                             return true;
@@ -576,7 +576,7 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
 
                     }
                 }
-                if (tmp == 1)
+                if (liczbaCudzyslowow == 1)
                 {
                     koniec = false;
                 }
@@ -686,11 +686,11 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
         /// contractor is logged and skipped without undoing the others. The session is saved once
         /// after the loop. Only a failure outside the loop returns false.
         /// </summary>
-        private static bool DodajEnovaKontrahenci(SubiektImportParams Params, List<KontrahentSub> KontrahenciSubL, UstawieniaConfigEnova konfiguracja, Session session2, ref Log log, ref int licznikDodanychKontrahentow)
+        private static bool DodajEnovaKontrahenci(SubiektImportParams Params, List<KontrahentSub> KontrahenciSubL, UstawieniaConfigEnova konfiguracja, Session sesjaImportu, ref Log log, ref int licznikDodanychKontrahentow)
         {
             try
             {
-                using (var session = session2.Login.CreateSession(false, true))
+                using (var session = sesjaImportu.Login.CreateSession(false, true))
                 {
                     licznikDodanychKontrahentow = 0;
                     var fcKontrahent = new FactoryKontrahent();
@@ -734,11 +734,11 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
         /// Works like the contractor write: one session, one transaction per document, and a single
         /// save at the end. A failing document is logged by its number and skipped.
         /// </summary>
-        private static bool DodajEnovaDokumentyEwidencji(SubiektImportParams Params, List<DokEwidencjiSub> DokEwidencjiSubL, List<KontrahentSub> KontrahenciSubL, UstawieniaConfigEnova konfiguracja, Session session2, ref Log log, ref int licznikDodanychDokumentow)
+        private static bool DodajEnovaDokumentyEwidencji(SubiektImportParams Params, List<DokEwidencjiSub> DokEwidencjiSubL, List<KontrahentSub> KontrahenciSubL, UstawieniaConfigEnova konfiguracja, Session sesjaImportu, ref Log log, ref int licznikDodanychDokumentow)
         {
             try
             {
-                using (var session = session2.Login.CreateSession(false, true))
+                using (var session = sesjaImportu.Login.CreateSession(false, true))
                 {
                     licznikDodanychDokumentow = 0;
                     int licznik = 1;
@@ -792,22 +792,21 @@ namespace PriveTec.ImportSubiekt._dodatek._impPage
                 {
                     if (_rows[i].StartsWith("[NAGLOWEK]") && (_rows[i + 1].StartsWith("\"KP\"") || _rows[i + 1].StartsWith("\"KW\"") || _rows[i + 1].StartsWith("\"BP\"") || _rows[i + 1].StartsWith("\"BW\"")))
                     {
-                        var temp = "";
+                        var naglowek = "";
                         for (int j = i + 1; j < _rows.Count; j++)
                         {
                             if (_rows[j] != "[NAGLOWEK]")
                             {
                                 if (!string.IsNullOrEmpty(_rows[j]))
                                 {
-                                    temp = temp + _rows[j];
+                                    naglowek = naglowek + _rows[j];
                                 }
                             }
                             else
                                 break;
                         }
 
-                        var tmp = new DokKasBankSub(temp);
-                        subLista.Add(tmp);
+                        subLista.Add(new DokKasBankSub(naglowek));
                     }
                 }
                 catch (Exception) { }

@@ -82,9 +82,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
         /// Collects headers of KP, KW, BP and BW documents, sorted by type; a parse error is
         /// logged, and the headers read before it are still returned.
         /// </summary>
-        public List<DokKasBankSub> GetNaglowkiKasBank(Login Login2)
+        public List<DokKasBankSub> GetNaglowkiKasBank(Login login)
         {
-            List<DokKasBankSub> datasTemp = new List<DokKasBankSub>();
+            List<DokKasBankSub> naglowki = new List<DokKasBankSub>();
             try
             {
                 DokKasBankSub sub = null;
@@ -94,7 +94,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                     // catch below then stops the whole scan.
                     if (_rows[i].StartsWith("[NAGLOWEK]") && (_rows[i + 1].StartsWith("\"KP\"") || _rows[i + 1].StartsWith("\"KW\"") || _rows[i + 1].StartsWith("\"BP\"") || _rows[i + 1].StartsWith("\"BW\"")))
                     {
-                        string infoStr = "";
+                        string naglowek = "";
                         // Joins up to 24 following lines, skipping blanks, and stops at the end of
                         // the file or at a blank line followed by the next header or the end; with
                         // no blank line, text from later sections can be joined in.
@@ -102,7 +102,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                         {
                             if (_rows[i + j] != "")
                             {
-                                infoStr += _rows[i + j];
+                                naglowek += _rows[i + j];
                             }
                             else
                             {
@@ -112,14 +112,14 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                                 }
                             }
                         }
-                        infoStr = infoStr.Trim();
-                        sub = new DokKasBankSub(infoStr);
+                        naglowek = naglowek.Trim();
+                        sub = new DokKasBankSub(naglowek);
                         if (sub != null)
                         {
                             // A header with no document type is dropped.
                             if (!string.IsNullOrEmpty(sub.TypDokumentu))
                             {
-                                datasTemp.Add(sub);
+                                naglowki.Add(sub);
                             }
                         }
                     }
@@ -129,8 +129,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
             {
                 log.WriteLine(e.Message);
             }
-            List<DokKasBankSub> datas = datasTemp.OrderBy(n => n.TypDokumentu).ToList();
-            return datas;
+            return naglowki.OrderBy(n => n.TypDokumentu).ToList();
         }
         /// <summary>
         /// Returns contractors from the first KONTRAHENCI section. Without one, koParsedData stays
@@ -199,48 +198,48 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
             List<string> zawartosc = new List<string>();
             bool add = false;
 
-            int linieTemp = indexStart;
+            int index = indexStart;
             for (int i = indexStart; i < _rows.Count; i++)
             {
-                string lineTemp = "";
+                string linia = "";
                 if (_rows[i].StartsWith("[ZAWARTOSC]"))
                 {
                     add = true;
                 }
                 else
                 {
-                    // linieTemp holds the last line merged into the previous record, so those
+                    // index holds the last line merged into the previous record, so those
                     // continuation lines are not read again as records.
-                    if (i > linieTemp)
+                    if (i > index)
                     {
                         if (add)
                         {
-                            lineTemp = _rows[i];
+                            linia = _rows[i];
                             // A blank line before "[NAGLOWEK]" or the end ends the section; a blank line
                             // anywhere else is kept as an empty record.
-                            if (lineTemp == "" && (i + 1 == _rows.Count || _rows[i + 1] == "[NAGLOWEK]"))
+                            if (linia == "" && (i + 1 == _rows.Count || _rows[i + 1] == "[NAGLOWEK]"))
                             {
                                 break;
                             }
                             else
                             {
-                                int liczbaprzecin = 0;
+                                int liczbaPrzecinkow = 0;
                                 // Appends at most 24 following lines, up to the end of the file; a
                                 // record still short of 29 commas after that is added as it is.
-                                for (int re = 1; re < 25 && i + re < _rows.Count; re++)
+                                for (int j = 1; j < 25 && i + j < _rows.Count; j++)
                                 {
-                                    liczbaprzecin = LiczPrzecinki(lineTemp);
-                                    if (liczbaprzecin < 29) // 29 przecinków powinno być zawsze na jednym wierszu
+                                    liczbaPrzecinkow = LiczPrzecinki(linia);
+                                    if (liczbaPrzecinkow < 29) // 29 przecinków powinno być zawsze na jednym wierszu
                                     {
-                                        lineTemp += _rows[i + re];
-                                        linieTemp = i + re;
+                                        linia += _rows[i + j];
+                                        index = i + j;
                                     }
                                     else
                                     {
                                         break;
                                     }
                                 }
-                                zawartosc.Add(lineTemp);
+                                zawartosc.Add(linia);
                             }
                         }
                     }
@@ -255,7 +254,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
         /// </summary>
         public int LiczPrzecinki(string sourceS)
         {
-            int liczbaPrzeczinkow = 0;
+            int liczbaPrzecinkow = 0;
             bool koniec = false;
             try
             {
@@ -269,25 +268,25 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                         }
                         catch
                         {
-                            liczbaPrzeczinkow++;
+                            liczbaPrzecinkow++;
                             koniec = true;
                         }
                         if (!koniec)
                         {
                             if (sourceS[i + 1] == '"')
                             {
-                                liczbaPrzeczinkow++;
+                                liczbaPrzecinkow++;
                             }
                             else if (sourceS[i + 1] == ',')
                             {
-                                liczbaPrzeczinkow++;
+                                liczbaPrzecinkow++;
                             }
                             else
                             {
                                 try
                                 {
                                     double value = double.Parse(sourceS[i + 1].ToString());
-                                    liczbaPrzeczinkow++;
+                                    liczbaPrzecinkow++;
                                 }
                                 catch
                                 {
@@ -300,11 +299,11 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
             catch
             {
             }
-            return liczbaPrzeczinkow;
+            return liczbaPrzecinkow;
         }
         public int LiczPrzecinkiv2(string sourceS)
         {
-            int liczbaPrzeczinkow = 0;
+            int liczbaPrzecinkow = 0;
             bool koniec = false;
             try
             {
@@ -318,25 +317,25 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
                         }
                         catch
                         {
-                            liczbaPrzeczinkow++;
+                            liczbaPrzecinkow++;
                             koniec = true;
                         }
                         if (!koniec)
                         {
                             if (sourceS[i + 1] == '"')
                             {
-                                liczbaPrzeczinkow++;
+                                liczbaPrzecinkow++;
                             }
                             else if (sourceS[i + 1] == ',')
                             {
-                                liczbaPrzeczinkow++;
+                                liczbaPrzecinkow++;
                             }
                             else
                             {
                                 try
                                 {
                                     double value = double.Parse(sourceS[i + 1].ToString());
-                                    liczbaPrzeczinkow++;
+                                    liczbaPrzecinkow++;
                                 }
                                 catch
                                 {
@@ -349,7 +348,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
             catch
             {
             }
-            return liczbaPrzeczinkow;
+            return liczbaPrzecinkow;
         }
     }
 }

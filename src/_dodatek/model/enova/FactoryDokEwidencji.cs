@@ -521,18 +521,18 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         // fails and leaves the rate at zero.
                         string procStawkiVat = string.IsNullOrEmpty(dhp.StawkaVatProcent) ? dhp.StawkaVatProcent : dhp.StawkaVatProcent.ToLower();
 
-                        Soneta.Core.StatusStawkiVat vatRate = Soneta.Core.StatusStawkiVat.Normalna;
+                        Soneta.Core.StatusStawkiVat stawkiStat = Soneta.Core.StatusStawkiVat.Normalna;
 
                         switch (procStawkiVat)
                         {
                             case "npo":
-                                vatRate = Soneta.Core.StatusStawkiVat.Unit;
+                                stawkiStat = Soneta.Core.StatusStawkiVat.Unit;
                                 break;
                             case "zw":
-                                vatRate = Soneta.Core.StatusStawkiVat.NieOpodatkowany;
+                                stawkiStat = Soneta.Core.StatusStawkiVat.NieOpodatkowany;
                                 break;
                             case "zw.":
-                                vatRate = Soneta.Core.StatusStawkiVat.NieOpodatkowany;
+                                stawkiStat = Soneta.Core.StatusStawkiVat.NieOpodatkowany;
                                 break;
                             default:
                                 break;
@@ -544,7 +544,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         // line is still booked under the normal status at 0%.
                         try
                         {
-                            vatProc = vatRate == Soneta.Core.StatusStawkiVat.Normalna ? ImportSubiekt.Tools.ParseToDecimal(dhp.StawkaVatProcent) : 0.0M;
+                            vatProc = stawkiStat == Soneta.Core.StatusStawkiVat.Normalna ? ImportSubiekt.Tools.ParseToDecimal(dhp.StawkaVatProcent) : 0.0M;
                         }
                         catch (Exception)
                         {
@@ -552,7 +552,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                         vatProc /= 100;
 
-                        eleEwiVATNew.DefinicjaStawki = defStawVat[vatRate, new Percent(vatProc), false];
+                        eleEwiVATNew.DefinicjaStawki = defStawVat[stawkiStat, new Percent(vatProc), false];
                         eleEwiVATNew.Netto = new Currency(netto);
                         eleEwiVATNew.VAT = new Currency(vat);
 
@@ -581,14 +581,14 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 SposobyZaplaty sposobyZapl = KasaModule.GetInstance(session).SposobyZaplaty;
 
-                SposobZaplaty sposoGot = sposobyZapl.Gotówka;
+                SposobZaplaty sposobZaplGotowka = sposobyZapl.Gotówka;
                 SposobZaplaty sposobZaplPrzelew = sposobyZapl.Przelew;
 
                 if (konfiguracja.cbZmienDomyslnaPlatnosc == true)
                 {
                     if (konfiguracja.SposobZaplatyGotowka != Guid.Empty)
                     {
-                        sposoGot = sposobyZapl[konfiguracja.SposobZaplatyGotowka];
+                        sposobZaplGotowka = sposobyZapl[konfiguracja.SposobZaplatyGotowka];
                     }
 
                     if (konfiguracja.SposobZaplatyPrzelew != Guid.Empty)
@@ -634,7 +634,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                     Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                                     Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
-                                    bool czyGotowka = false;
+                                    bool czyUstawicTermin = false;
 
                                     // With the option on, a due date equal to the issue day is
                                     // treated as cash. Otherwise the mapped method or transfer is
@@ -643,19 +643,19 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                     {
                                         if (terminKarta == dataDokument)
                                         {
-                                            platZNadania.SposobZaplaty = sposoGot;
+                                            platZNadania.SposobZaplaty = sposobZaplGotowka;
                                         }
                                         else
                                         {
-                                            czyGotowka = true;
+                                            czyUstawicTermin = true;
                                         }
                                     }
                                     else
                                     {
-                                        czyGotowka = true;
+                                        czyUstawicTermin = true;
                                     }
 
-                                    if (czyGotowka)
+                                    if (czyUstawicTermin)
                                     {
                                         platZNadania.SposobZaplaty = mapPl.SposobZaplaty;
                                         platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
@@ -681,25 +681,25 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                             Date terminKarta = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
                             Date dataDokument = (Date)DateTime.ParseExact(dok.DataWystawienia, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
-                            bool czyGotowka = false;
+                            bool czyUstawicTermin = false;
 
                             if (konfiguracja.TerminWdniuPlatnosciGotowka)
                             {
                                 if (terminKarta == dataDokument)
                                 {
-                                    platZNadania.SposobZaplaty = sposoGot;
+                                    platZNadania.SposobZaplaty = sposobZaplGotowka;
                                 }
                                 else
                                 {
-                                    czyGotowka = true;
+                                    czyUstawicTermin = true;
                                 }
                             }
                             else
                             {
-                                czyGotowka = true;
+                                czyUstawicTermin = true;
                             }
 
-                            if (czyGotowka)
+                            if (czyUstawicTermin)
                             {
                                 platZNadania.SposobZaplaty = sposobZaplPrzelew;
                                 platZNadania.Termin = (Date)DateTime.ParseExact(dok.TerminPlatnosci, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
@@ -707,7 +707,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         }
                         else
                         {
-                            platZNadania.SposobZaplaty = sposoGot;
+                            platZNadania.SposobZaplaty = sposobZaplGotowka;
                         }
 
 
@@ -788,10 +788,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             CoreModule cm = CoreModule.GetInstance(session);
 
 
-            var viewKorNastepny = cm.DokEwidencja.CreateView();
-            viewKorNastepny.Condition &= new FieldCondition.Equal("Features.SubiektNumerDokumentu", subiektPelnyNumerDokumentu);
+            var zaimportowane = cm.DokEwidencja.CreateView();
+            zaimportowane.Condition &= new FieldCondition.Equal("Features.SubiektNumerDokumentu", subiektPelnyNumerDokumentu);
 
-            if (viewKorNastepny.Count > 0)
+            if (zaimportowane.Count > 0)
             {
                 zwrot = true;
             }
@@ -826,10 +826,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                 // Duplicates for trade documents are found by the foreign number for the
                 // counterparty, which holds the PelnyNumerDokumentu saved below.
-                View costam = hm.DokHandlowe.WgKontrahent[kontrahent].CreateView();
-                costam.Condition = new FieldCondition.Equal("Obcy.Numer", dok.PelnyNumerDokumentu);
+                View dokumentyKontrahenta = hm.DokHandlowe.WgKontrahent[kontrahent].CreateView();
+                dokumentyKontrahenta.Condition = new FieldCondition.Equal("Obcy.Numer", dok.PelnyNumerDokumentu);
 
-                if (!costam.IsEmpty)
+                if (!dokumentyKontrahenta.IsEmpty)
                 {
                     log.WriteLine($"Dokument: {dok.NumerDokumentu}, Został już zaimportowany.");
                     return;
@@ -854,9 +854,9 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                 {
                     // Items missing from the catalogue are logged and skipped, and the document is
                     // still created without them.
-                    Towar traf = tm.Towary.WgKodu[dhp.KodIdentyfikacyjny];
+                    Towar towar = tm.Towary.WgKodu[dhp.KodIdentyfikacyjny];
 
-                    if (traf == null)
+                    if (towar == null)
                     {
                         log.WriteLine($"Dokument typ: {dok.TypDokumentu}, Numer dokumentu: {dok.PelnyNumerDokumentu}, Numer obcy: {dok.NumerDokumentuDostawcy}, {"Brak towaru o kodzie " + dhp.KodIdentyfikacyjny}");
                         continue;
@@ -864,7 +864,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
 
                     PozycjaDokHandlowego poz = new PozycjaDokHandlowego(doc);
                     hm.PozycjeDokHan.AddRow(poz);
-                    poz.Towar = traf;
+                    poz.Towar = towar;
 
                     Double cenaNetto = Double.Parse(dhp.CenaNetto, CultureInfo.InvariantCulture);
                     Double cenaBrutto = Double.Parse(dhp.CenaBrutto, CultureInfo.InvariantCulture);

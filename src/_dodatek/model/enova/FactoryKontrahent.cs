@@ -364,28 +364,28 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                 {
                     // Suffix text and whether to append it come from stored settings, defaulting
                     // to "S" and true.
-                    string sx = _confRALDALIA.GetValue<string>(session, "opcjaSufixKodKontrahenta_conf", "S");
-                    bool bx = _confRALDALIA.GetValue<bool>(session, "opcjaboolSufixKodKontrahenta_conf", true);
+                    string sufiks = _confRALDALIA.GetValue<string>(session, "opcjaSufixKodKontrahenta_conf", "S");
+                    bool czyDodacSufiks = _confRALDALIA.GetValue<bool>(session, "opcjaboolSufixKodKontrahenta_conf", true);
                     kontr = new Kontrahent();
                     crm.Kontrahenci.AddRow(kontr);
                     // A code over 19 characters is cut to 15, e.g. 22 becomes 15, leaving room for
                     // the suffix; a code of exactly 19 is kept, and adding "S" makes 20.
-                    string fcKod = kon.KodIdentyfikacyjnyKontrahenta; if (fcKod.Length > 19) { fcKod = fcKod.Substring(0, 15); }
+                    string kodZPliku = kon.KodIdentyfikacyjnyKontrahenta; if (kodZPliku.Length > 19) { kodZPliku = kodZPliku.Substring(0, 15); }
                     string nowyKod;
-                    if (bx)
+                    if (czyDodacSufiks)
                     {
-                        string t = fcKod + sx;
-                        if (t.Length > 20)
+                        string kodZSufiksem = kodZPliku + sufiks;
+                        if (kodZSufiksem.Length > 20)
                         {
-                            fcKod = fcKod.Substring(0, 15);
+                            kodZPliku = kodZPliku.Substring(0, 15);
 
                         }
-                        fcKod = fcKod + sx;
+                        kodZPliku = kodZPliku + sufiks;
                     }
 
                     // Uniqueness is checked on the suffixed code, so series letters go after the
                     // suffix, e.g. "ABCS" then "ABCSa".
-                    nowyKod = FactoryKontrahent.SprawdzKodKontrahenta(session, fcKod, kontr.ID, kon.NazwaPelnaKontrahenta);
+                    nowyKod = FactoryKontrahent.SprawdzKodKontrahenta(session, kodZPliku, kontr.ID, kon.NazwaPelnaKontrahenta);
 
                     kontr.Kod = nowyKod;
                     kontr.Nazwa = kon.NazwaPelnaKontrahenta;

@@ -87,7 +87,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
         /// </summary>
         private static Kontrahent GetKontrahentSubTable(UstawieniaConfigEnova ustEnova, SubTable stKontrahenci)
         {
-            Kontrahent K = null;
+            Kontrahent wynik = null;
             foreach (Kontrahent k in stKontrahenci)
             {
                 if (ustEnova.ZablokowaniKontrahenci)
@@ -98,11 +98,11 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     }
                 }
 
-                K = k;
+                wynik = k;
                 break;
 
             }
-            return K;
+            return wynik;
         }
         /// <summary>
         /// Builds the search code with the same rule Create uses for a new partner, so both must
@@ -149,21 +149,21 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             if (KS.PrefiksPanstwaUEKontrahenta == null) KS.PrefiksPanstwaUEKontrahenta = "";
             if (string.IsNullOrEmpty(KS.NIPKontrahenta)) return null;
 
-            string nip = KS.NIPKontrahenta.Replace(".", "").Replace(" ", "");
-            // nip keeps dashes, nip2 removes them, e.g. "123-45.67 89" gives "123-456789" and
-            // "123456789".
-            string nip2 = KS.NIPKontrahenta.Replace("-", "").Replace(".", "").Replace(" ", "");
-            string nipPl = "";
-            string nip2Pl = "";
+            string nipZKreskami = KS.NIPKontrahenta.Replace(".", "").Replace(" ", "");
+            // nipZKreskami keeps dashes, nipBezKresek removes them, e.g. "123-45.67 89" gives
+            // "123-456789" and "123456789".
+            string nipBezKresek = KS.NIPKontrahenta.Replace("-", "").Replace(".", "").Replace(" ", "");
+            string nipZKreskamiZPrefiksem = "";
+            string nipBezKresekZPrefiksem = "";
             // Prefixed variants are built only when the number does not already contain the
             // prefix; an empty prefix always counts as contained.
             if (!KS.NIPKontrahenta.ToUpper().Contains(KS.PrefiksPanstwaUEKontrahenta.ToUpper()))
             {
-                nipPl = KS.PrefiksPanstwaUEKontrahenta.ToUpper() + nip; nip2Pl = KS.PrefiksPanstwaUEKontrahenta.ToUpper() + nip2;
+                nipZKreskamiZPrefiksem = KS.PrefiksPanstwaUEKontrahenta.ToUpper() + nipZKreskami; nipBezKresekZPrefiksem = KS.PrefiksPanstwaUEKontrahenta.ToUpper() + nipBezKresek;
             }
             else
             {
-                nipPl = nip; nip2Pl = nip2;
+                nipZKreskamiZPrefiksem = nipZKreskami; nipBezKresekZPrefiksem = nipBezKresek;
             }
 
             // Tries the raw text first, then each cleaned variant, each against NIP and then EU
@@ -171,17 +171,17 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[KS.NIPKontrahenta]);
             if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[KS.NIPKontrahenta]);
 
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nip]);
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nip]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nipZKreskami]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nipZKreskami]);
 
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nip2]);
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nip2]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nipBezKresek]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nipBezKresek]);
 
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nip2Pl]);
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nip2Pl]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nipBezKresekZPrefiksem]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nipBezKresekZPrefiksem]);
 
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nipPl]);
-            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nipPl]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgNIP[nipZKreskamiZPrefiksem]);
+            if (k == null) k = GetKontrahentSubTable(konfiguracja, cm.Kontrahenci.WgEuVAT[nipZKreskamiZPrefiksem]);
 
             return k;
            
@@ -199,18 +199,19 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
             Kontrahent k = null;
             if (incydentalny) return cm.Kontrahenci.Incydentalny;
 
-            // nip2 keeps dashes, nip3 removes them. Throws when nip or kodKraju is null.
-            string nip2 = nip.Replace(".", "").Replace(" ", "");
-            string nip3 = nip.Replace("-", "").Replace(".", "").Replace(" ", "");
-            string nipPl = "";
-            string nip3Pl = "";
+            // nipZKreskami keeps dashes, nipBezKresek removes them. Throws when nip or kodKraju is
+            // null.
+            string nipZKreskami = nip.Replace(".", "").Replace(" ", "");
+            string nipBezKresek = nip.Replace("-", "").Replace(".", "").Replace(" ", "");
+            string nipZKreskamiZPrefiksem = "";
+            string nipBezKresekZPrefiksem = "";
             if (!nip.ToUpper().Contains(kodKraju.ToUpper()))
             {
-                nipPl = kodKraju.ToUpper() + nip2; nip3Pl = kodKraju.ToUpper() + nip3;
+                nipZKreskamiZPrefiksem = kodKraju.ToUpper() + nipZKreskami; nipBezKresekZPrefiksem = kodKraju.ToUpper() + nipBezKresek;
             }
             else
             {
-                nipPl = nip2; nip3Pl = nip3;
+                nipZKreskamiZPrefiksem = nipZKreskami; nipBezKresekZPrefiksem = nipBezKresek;
             }
             // With an empty NIP the name is tried first only when allowed; otherwise the code
             // lookup below is the only search left.
@@ -251,17 +252,17 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                         k = cm.Kontrahenci.WgNIP[nip].GetNext();
                         if (k == null) k = cm.Kontrahenci.WgEuVAT[nip].GetNext();
 
-                        if (k == null) k = cm.Kontrahenci.WgNIP[nip2].GetNext();
-                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nip2].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgNIP[nipZKreskami].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nipZKreskami].GetNext();
 
-                        if (k == null) k = cm.Kontrahenci.WgNIP[nip3].GetNext();
-                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nip3].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgNIP[nipBezKresek].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nipBezKresek].GetNext();
 
-                        if (k == null) k = cm.Kontrahenci.WgNIP[nip3Pl].GetNext();
-                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nip3Pl].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgNIP[nipBezKresekZPrefiksem].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nipBezKresekZPrefiksem].GetNext();
 
-                        if (k == null) k = cm.Kontrahenci.WgNIP[nipPl].GetNext();
-                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nipPl].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgNIP[nipZKreskamiZPrefiksem].GetNext();
+                        if (k == null) k = cm.Kontrahenci.WgEuVAT[nipZKreskamiZPrefiksem].GetNext();
 
 
                     }
@@ -271,17 +272,17 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                     k = cm.Kontrahenci.WgNIP[nip].GetNext();
                     if (k == null) k = cm.Kontrahenci.WgEuVAT[nip].GetNext();
 
-                    if (k == null) k = cm.Kontrahenci.WgNIP[nip2].GetNext();
-                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nip2].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgNIP[nipZKreskami].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nipZKreskami].GetNext();
 
-                    if (k == null) k = cm.Kontrahenci.WgNIP[nip3].GetNext();
-                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nip3].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgNIP[nipBezKresek].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nipBezKresek].GetNext();
 
-                    if (k == null) k = cm.Kontrahenci.WgNIP[nip3Pl].GetNext();
-                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nip3Pl].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgNIP[nipBezKresekZPrefiksem].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nipBezKresekZPrefiksem].GetNext();
 
-                    if (k == null) k = cm.Kontrahenci.WgNIP[nipPl].GetNext();
-                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nipPl].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgNIP[nipZKreskamiZPrefiksem].GetNext();
+                    if (k == null) k = cm.Kontrahenci.WgEuVAT[nipZKreskamiZPrefiksem].GetNext();
 
                     if (k == null && jeslibrakNIPszukajNazwa)
                     {

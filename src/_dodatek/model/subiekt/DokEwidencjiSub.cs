@@ -229,11 +229,11 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
         /// the target document definition symbol and the settings key it came from. Opens its own
         /// session, so every call reads the settings again.
         /// </summary>
-        public static List<TypyDokDef> PobierzTypyImport(Login Loginek, SubiektImportParams Params)
+        public static List<TypyDokDef> PobierzTypyImport(Login login, SubiektImportParams Params)
         {
             List<TypyDokDef> types = new List<TypyDokDef>();
 
-            using (var sesja = Loginek.CreateSession(true, true))
+            using (var sesja = login.CreateSession(true, true))
             {
 
                 String symbol = "";
@@ -330,10 +330,10 @@ namespace PriveTec.ImportSubiekt._dodatek.model.subiekt
         /// documents it is better to call PobierzTypyImport once. The comparison with the type code
         /// is case-sensitive and exact.
         /// </summary>
-        public static bool CzyDodacDokumentTyp(String typ, Login Loginek, SubiektImportParams Params)
+        public static bool CzyDodacDokumentTyp(String typ, Login login, SubiektImportParams Params)
         {
             bool ret = false;
-            List<TypyDokDef> listaTypow = PobierzTypyImport(Loginek, Params);
+            List<TypyDokDef> listaTypow = PobierzTypyImport(login, Params);
             for (int i = 0; i < listaTypow.Count; i++)
             {
                 if (listaTypow[i].TypDokumentu == typ)
