@@ -20,8 +20,8 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
     {
         private Session session;
 
-        private SposobZaplaty LsposobZaplaty;
-        private string Lnazwa = "";
+        private SposobZaplaty _sposobZaplaty;
+        private string _nazwa = "";
 
 
         public MapowaniePlatnosci(Session session)
@@ -31,7 +31,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
 
         public object OnCommitting(Context cx)
         {
-            string wynikzapisu = _confRALDALIA_1.ZapiszDoXmlStatic(cx);
+            string wynikzapisu = _confRALDALIA_1.ZapiszDoJsonStatic(cx);
             // Returning null lets the commit go ahead. Any other string, such as "Błąd zapisu", is
             // returned as the message that stops it.
             if (wynikzapisu == "Zapisano")
@@ -62,11 +62,11 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
 		{
 			get
 			{
-                return Lnazwa;
+                return _nazwa;
             }
             set
 			{
-                Lnazwa = value;
+                _nazwa = value;
 				// Every change marks the session as modified, so the grid offers commit.
 				session.InvokeChanged();
 			}
@@ -75,11 +75,11 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
         {
 			get
 			{
-                return LsposobZaplaty;
+                return _sposobZaplaty;
             }
             set
 			{
-                LsposobZaplaty = value;
+                _sposobZaplaty = value;
                 session.InvokeChanged();
             }
         }
@@ -136,8 +136,8 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
         /// <returns></returns>
         public static List<MapowaniePlatnosci> PobierzGrupyConfig(Session session)
         {
-            List<MapowaniePlatnosci2> listaGrKD = PobierzGrupy(session);
-            return castToMapowaniePlatnosci(listaGrKD, session);
+            List<MapowaniePlatnosci2> zapisane = PobierzGrupy(session);
+            return castToMapowaniePlatnosci(zapisane, session);
         }
 
         public static string ZapiszGrupyConfig(List<MapowaniePlatnosci> list, Session session)
@@ -162,14 +162,14 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
         /// <summary>
         /// Cast listy MapowaniePlatnosci2 do MapowaniePlatnosci - do użytku zewnętrzenego
         /// </summary>
-        /// <param name="listaGrKD"></param>
+        /// <param name="zapisane"></param>
         /// <param name="session"></param>
         /// <returns></returns>
-        private static List<MapowaniePlatnosci> castToMapowaniePlatnosci(List<MapowaniePlatnosci2> listaGrKD, Session session)
+        private static List<MapowaniePlatnosci> castToMapowaniePlatnosci(List<MapowaniePlatnosci2> zapisane, Session session)
         {
             List<MapowaniePlatnosci> lista = new List<MapowaniePlatnosci>();
 
-            foreach (MapowaniePlatnosci2 item in listaGrKD)
+            foreach (MapowaniePlatnosci2 item in zapisane)
             {
                 SposobZaplaty zapl = null;
 
@@ -301,7 +301,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
                 IEnumerable<IStorageContext> contx = sp.GetContexts(false);
 
 
-                IStorageContext contxRaportBledow = null;
+                IStorageContext wszyscyOperatorzy = null;
                 // The write goes to the storage context named "Wszyscy operatorzy", so the
                 // settings are shared. If no context has that name, null is passed to
                 // GetStreamWriter.
@@ -309,12 +309,12 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
                 {
                     if (context.Name == "Wszyscy operatorzy")
                     {
-                        contxRaportBledow = context;
+                        wszyscyOperatorzy = context;
                         break;
                     }
                 }
 
-                Stream s = sp.GetStreamWriter(sciezkaDoPlikuUstawien, contxRaportBledow);
+                Stream s = sp.GetStreamWriter(sciezkaDoPlikuUstawien, wszyscyOperatorzy);
                 using (StreamWriter jWriter = new StreamWriter(s))
                 {
                     jWriter.Write(JSON);

@@ -163,28 +163,28 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
         private ArrayListImpSubiekt newlist(Session session)
         {
 
-            ArrayListImpSubiekt FKDLista = new ArrayListImpSubiekt();
+            ArrayListImpSubiekt lista = new ArrayListImpSubiekt();
             // PobierzGrupyConfig is called with the page's own Session property, not with the
             // session parameter.
-            List<MapowaniePlatnosci> FK = MapowaniePlatnosci2.PobierzGrupyConfig(Session);
+            List<MapowaniePlatnosci> zapisane = MapowaniePlatnosci2.PobierzGrupyConfig(Session);
 
             // Exceptions during the copy are swallowed, which may leave the list partial or empty.
             try
             {
-                foreach (MapowaniePlatnosci item in FK)
-                    FKDLista.Add(item);
+                foreach (MapowaniePlatnosci item in zapisane)
+                    lista.Add(item);
             }
             catch
             {
 
             }
-            return FKDLista;
+            return lista;
         }
 
         /// <summary>
-        /// Zapis to xml PRZESTARZALE!
+        /// Zapis do JSON PRZESTARZALE!
         /// </summary>
-        private void ZapiszListeDoXMLOLD(ArrayListImpSubiekt lista)
+        private void ZapiszListeDoJsonOLD(ArrayListImpSubiekt lista)
         {
             List<MapowaniePlatnosci> lg = new List<MapowaniePlatnosci>();
             foreach (MapowaniePlatnosci item in lista)
@@ -203,21 +203,21 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Mapowanie
 
         public void ZapiszXML()
         {
-            ZapiszDoXmlStatic(base.Context);
+            ZapiszDoJsonStatic(base.Context);
         }
 
-        public static string ZapiszDoXmlStatic(Context cx)
+        public static string ZapiszDoJsonStatic(Context cx)
         {
             // If the context holds some other type, "as" gives null and the save fails inside
-            // ZapiszListeDoXML.
-            ArrayListImpSubiekt FKDefiniocje = getlistfromcxStatic(cx) as ArrayListImpSubiekt;
-            return ZapiszListeDoXML(cx.Session, FKDefiniocje);
+            // ZapiszListeDoJson.
+            ArrayListImpSubiekt lista = getlistfromcxStatic(cx) as ArrayListImpSubiekt;
+            return ZapiszListeDoJson(cx.Session, lista);
         }
 
         /// <summary>
-        /// Zapis to xml
+        /// Zapis do JSON
         /// </summary>
-        private static string ZapiszListeDoXML(Session session, ArrayListImpSubiekt lista)
+        private static string ZapiszListeDoJson(Session session, ArrayListImpSubiekt lista)
         {
             List<MapowaniePlatnosci> lg = new List<MapowaniePlatnosci>();
             foreach (MapowaniePlatnosci item in lista)

@@ -25,7 +25,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
         /// </summary>
         public object OnCommitting(Context cx)
         {
-            string result = _confZaawansowaneDef.ZapiszDoXmlStatic(cx);
+            string result = _confZaawansowaneDef.ZapiszDoJsonStatic(cx);
             if (result == "Zapisano")
             {
                 return null;

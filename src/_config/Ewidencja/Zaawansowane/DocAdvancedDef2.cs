@@ -67,47 +67,47 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
             return response;
         }
 
-        static List<DocAdvancedDef> castToDocAdvancedDef(List<DocAdvancedDef2> listaGrKD, Session session, List<ConfigDefinicjeDok> DefinicjeDok)
+        static List<DocAdvancedDef> castToDocAdvancedDef(List<DocAdvancedDef2> zapisane, Session session, List<ConfigDefinicjeDok> DefinicjeDok)
         {
             var module = CoreModule.GetInstance(session);
             List<DocAdvancedDef> listResult = new List<DocAdvancedDef>();
-            foreach (DocAdvancedDef2 grKD in listaGrKD)
+            foreach (DocAdvancedDef2 zapis in zapisane)
             {
                 // An entry whose type code is absent from the basic list gets a null type and is
                 // still kept.
-                ConfigDefinicjeDok defDoc = DefinicjeDok.Where(p => p.TypDokumentu == grKD.DefinicjaDokC).FirstOrDefault();
+                ConfigDefinicjeDok defDoc = DefinicjeDok.Where(p => p.TypDokumentu == zapis.DefinicjaDokC).FirstOrDefault();
                 DefinicjaDokumentu defPL = null;
                 DefinicjaDokumentu defUE = null;
                 DefinicjaDokumentu defOT = null;
                 // Empty or unknown symbols leave the definition null; a lookup failure is
                 // swallowed so one stale symbol does not stop loading.
-                if (!string.IsNullOrEmpty(grKD.DefinicjaPL))
+                if (!string.IsNullOrEmpty(zapis.DefinicjaPL))
                 {
                     try
                     {
-                        defPL = module.DefDokumentow.WgSymbolu[grKD.DefinicjaPL];
+                        defPL = module.DefDokumentow.WgSymbolu[zapis.DefinicjaPL];
                     }
                     catch
                     {
 
                     }
                 }
-                if (!string.IsNullOrEmpty(grKD.DefinicjaUE))
+                if (!string.IsNullOrEmpty(zapis.DefinicjaUE))
                 {
                     try
                     {
-                        defUE = module.DefDokumentow.WgSymbolu[grKD.DefinicjaUE];
+                        defUE = module.DefDokumentow.WgSymbolu[zapis.DefinicjaUE];
                     }
                     catch
                     {
 
                     }
                 }
-                if (!string.IsNullOrEmpty(grKD.DefinicjaOT))
+                if (!string.IsNullOrEmpty(zapis.DefinicjaOT))
                 {
                     try
                     {
-                        defOT = module.DefDokumentow.WgSymbolu[grKD.DefinicjaOT];
+                        defOT = module.DefDokumentow.WgSymbolu[zapis.DefinicjaOT];
                     }
                     catch
                     {

@@ -107,7 +107,7 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
             if (args.Action == ActionEventArgs.Actions.Delete)
             {
                 ImpList.Remove((DocAdvancedDef)args.FocusedData);
-                // The list is set back into the context before saving, because ZapiszDoXmlStatic
+                // The list is set back into the context before saving, because ZapiszDoJsonStatic
                 // reads it from there and not from ImpList.
                 args.Context.Set(ImpList);
                 ZapiszXML();
@@ -138,15 +138,15 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
         private ArrayListImpSubiektDefDok newlist(Session session)
         {
 
-            ArrayListImpSubiektDefDok FKDLista = new ArrayListImpSubiektDefDok();
-            List<DocAdvancedDef> FK = ustawieniaEnova.DefinicjeDokZaaw;
+            ArrayListImpSubiektDefDok lista = new ArrayListImpSubiektDefDok();
+            List<DocAdvancedDef> zapisane = ustawieniaEnova.DefinicjeDokZaaw;
            // Any exception while copying the stored definitions is swallowed. The page then opens
            // with whatever was copied so far, possibly an empty list.
            try
             {
                 
-                foreach (DocAdvancedDef item in FK)    {
-                    FKDLista.Add(item);
+                foreach (DocAdvancedDef item in zapisane)    {
+                    lista.Add(item);
                 }
 
               
@@ -154,13 +154,13 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
             catch {
 
             }
-            return FKDLista;
+            return lista;
         }
          
         /// <summary>
-        /// Zapis to xml PRZESTARZALE!
+        /// Zapis do JSON PRZESTARZALE!
         /// </summary>
-        private void ZapiszListeDoXMLOLD(ArrayListImpSubiektDefDok lista)
+        private void ZapiszListeDoJsonOLD(ArrayListImpSubiektDefDok lista)
         {
             List<DocAdvancedDef> lg = new List<DocAdvancedDef>();
 
@@ -182,21 +182,21 @@ namespace PriveTec.ImportSubiekt._config.Ewidencja.Zaawansowane
 
         public void ZapiszXML()
         {
-            ZapiszDoXmlStatic(base.Context);
+            ZapiszDoJsonStatic(base.Context);
         }
 
-        public static string ZapiszDoXmlStatic(Context cx)
+        public static string ZapiszDoJsonStatic(Context cx)
         {
             // The result of getlistfromcxStatic is cast with "as". Any other stored type gives
-            // null here, and the foreach in ZapiszListeDoXML then fails.
-            ArrayListImpSubiektDefDok FKDefiniocje = getlistfromcxStatic(cx) as ArrayListImpSubiektDefDok;
-             return ZapiszListeDoXML(cx.Session, FKDefiniocje);
+            // null here, and the foreach in ZapiszListeDoJson then fails.
+            ArrayListImpSubiektDefDok lista = getlistfromcxStatic(cx) as ArrayListImpSubiektDefDok;
+             return ZapiszListeDoJson(cx.Session, lista);
         }
 
         /// <summary>
-        /// Zapis to xml
+        /// Zapis do JSON
         /// </summary>
-        private static string ZapiszListeDoXML(Session session, ArrayListImpSubiektDefDok lista)
+        private static string ZapiszListeDoJson(Session session, ArrayListImpSubiektDefDok lista)
         {
             List<DocAdvancedDef> lg = new List<DocAdvancedDef>();
 
