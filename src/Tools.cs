@@ -19,7 +19,6 @@ namespace PriveTec.ImportSubiekt
                 // konwersja na decimal -> musi być Parse bo jeśli użyjesz zamiennie Convert to nie zadziała
                 // używam amerykańskiego standardu z łóżkiem ;) czyli , = dzielimy jednostki setek, a separator dziesiętnych to .
                 CultureInfo culture = new CultureInfo("en-US");
-                decimal kwota = 0;
         
                 // zamieniamy separator dziesiętnych , na .
                 string nowa = value.Replace(",", ".");
@@ -30,8 +29,7 @@ namespace PriveTec.ImportSubiekt
 
                 // Null input throws at Replace and lands in the same catch, so every failure comes
                 // out as ApplicationException.
-                kwota = decimal.Parse(nowa, culture);
-                return kwota;
+                return decimal.Parse(nowa, culture);
 
 
             }
@@ -54,7 +52,6 @@ namespace PriveTec.ImportSubiekt
                     // konwersja na double z klasy Double -> musi być Parse bo jeśli użyjesz zamiennie Convert to nie zadziała
                     // używam amerykańskiego standardu z łóżkiem ;) czyli , = dzielimy jednostki setek, a separator dziesiętnych to .
                     CultureInfo culture = new CultureInfo("en-US");
-                    double kwota = 0;
             
                     // zamieniamy separator dziesiętnych , na .
                     string nowa = value.Replace(",", ".");
@@ -63,8 +60,7 @@ namespace PriveTec.ImportSubiekt
                     nowa = nowa.Replace('\xA0',',');
                     nowa = nowa.Trim();
 
-                    kwota = double.Parse(nowa, culture);
-                    return kwota;
+                    return double.Parse(nowa, culture);
 
 
                 }
