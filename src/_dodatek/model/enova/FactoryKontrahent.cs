@@ -57,7 +57,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
                                     nowyKod = nowyKod.Substring(0, 20);
                                 }
                                 // A cut code another partner already has gives "?", so the ERP numbers it.
-                                kon.Kod = FactoryKontrahent.SprawdzKodKontrahenta2(session, nowyKod, kon.ID, kontrahentSubiekt.NazwaPelna);
+                                kon.Kod = FactoryKontrahent.SprawdzKodKontrahentaBezSerii(session, nowyKod, kon.ID, kontrahentSubiekt.NazwaPelna);
                             }
                             else if (konfiguracja.KodKontrahenta == SubiektEnumConfig.MetodaTworzeniaKoduKontrahenta.PlikSubiektSuffix)
                             {
@@ -261,7 +261,7 @@ namespace PriveTec.ImportSubiekt._dodatek.model.enova
         /// Returns the code unchanged when no partner uses it, otherwise "?". IdNew and NazwaKon
         /// are not read.
         /// </summary>
-        public static string SprawdzKodKontrahenta2(Session session, string kod, int IdNew, string NazwaKon)
+        public static string SprawdzKodKontrahentaBezSerii(Session session, string kod, int IdNew, string NazwaKon)
         {
             CRMModule crm = CRMModule.GetInstance(session);
             string nowy = kod;
