@@ -161,35 +161,6 @@ namespace PriveTec.ImportSubiekt._dodatek.model.Tools
             return datas;
         }
         /// <summary>
-        /// Collects non-empty lines after "[ZAWARTOSC]" until the next line starting with "[",
-        /// which ends the section.
-        /// </summary>
-        private List<string> GetZawartosc(int indexStart)
-        {
-            List<string> zawartosc = new List<string>();
-            bool add = false;
-            for (int i = indexStart; i < _rows.Count; i++)
-            {
-                if (string.IsNullOrEmpty(_rows[i]))
-                {
-                    continue;
-                }
-                else if (_rows[i].StartsWith("[ZAWARTOSC]"))
-                {
-                    add = true;
-                }
-                else
-                {
-                    if (_rows[i].StartsWith("["))
-                    {
-                        break;
-                    }
-                    if (add) zawartosc.Add(_rows[i]);
-                }
-            }
-            return zawartosc;
-        }
-        /// <summary>
         /// Rebuilds contractor records broken across lines: a record is complete once it reaches 29
         /// counted commas.
         /// </summary>
